@@ -497,7 +497,7 @@ internal partial class Module
 
     public static unsafe CColor* CLogObject_GetColor(CLogObject* self, CColor* result)
     {
-        byte* source = (byte*)self + 4;
+        byte* source = (byte*)self + 8;
         byte* target = (byte*)result;
         target[0] = source[0];
         target[1] = source[1];
@@ -533,7 +533,7 @@ internal partial class Module
     public static unsafe bool CLog_IsEmpty(CLog* self)
     {
         WaitForSingleObject(*(void**)self, uint.MaxValue);
-        bool empty = *(int*)((byte*)self + 12) == 0;
+        bool empty = *(int*)((byte*)self + 24) == 0;
         ReleaseMutex(*(void**)self);
         return empty;
     }
@@ -541,65 +541,65 @@ internal partial class Module
     [return: MarshalAs(UnmanagedType.U1)]
     public static unsafe bool CResourceLocator_GetFileMapping(CResourceLocator* self)
     {
-        return *((byte*)self + 44) != 0;
+        return *((byte*)self + 88) != 0;
     }
 
     public static unsafe void CResourceLocator_SetFileMapping(CResourceLocator* self, [MarshalAs(UnmanagedType.U1)] bool bFileMapping)
     {
-        *(bool*)((byte*)self + 44) = bFileMapping;
+        *(bool*)((byte*)self + 88) = bFileMapping;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     public static unsafe bool CResourceLocator_GetVolatileAccess(CResourceLocator* self)
     {
-        return *((byte*)self + 45) != 0;
+        return *((byte*)self + 89) != 0;
     }
 
     public static unsafe void CResourceLocator_SetVolatileAccess(CResourceLocator* self, [MarshalAs(UnmanagedType.U1)] bool bVolatileAccess)
     {
-        *(bool*)((byte*)self + 45) = bVolatileAccess;
+        *(bool*)((byte*)self + 89) = bVolatileAccess;
     }
 
     public static unsafe void CResourceLocator_SetMOD(CResourceLocator* self, sbyte* cMOD)
     {
-        CResourceLocator_SetString(self, (sbyte**)((byte*)self + 4), cMOD);
+        CResourceLocator_SetString(self, (sbyte**)((byte*)self + 8), cMOD);
     }
 
     public static unsafe void CResourceLocator_SetUserPath(CResourceLocator* self, sbyte* cUserPath)
     {
-        CResourceLocator_SetString(self, (sbyte**)((byte*)self + 8), cUserPath);
+        CResourceLocator_SetString(self, (sbyte**)((byte*)self + 16), cUserPath);
     }
 
     /// <summary>
-    /// Vectors hold begin, end and capacity pointers after a 4-byte header. The count is (end -
-    /// begin) / 4 for pointer elements. A null begin means the vector was never allocated, and this
+    /// Vectors hold begin, end and capacity pointers after an 8-byte header. The count is (end -
+    /// begin) / 8 for pointer elements. A null begin means the vector was never allocated, and this
     /// reads as 0.
     /// </summary>
     public static unsafe uint CResourceLocator_GetPathCount(CResourceLocator* self)
     {
-        int* vector = (int*)((byte*)self + 12);
-        return vector[1] == 0 ? 0u : (uint)((vector[2] - vector[1]) >> 2);
+        long* vector = (long*)((byte*)self + 24);
+        return vector[1] == 0 ? 0u : (uint)((vector[2] - vector[1]) >> 3);
     }
 
     public static unsafe uint CResourceLocator_GetPackageCount(CResourceLocator* self)
     {
-        int* vector = (int*)((byte*)self + 28);
-        return vector[1] == 0 ? 0u : (uint)((vector[2] - vector[1]) >> 2);
+        long* vector = (long*)((byte*)self + 56);
+        return vector[1] == 0 ? 0u : (uint)((vector[2] - vector[1]) >> 3);
     }
 
     [SpecialName]
     public static unsafe CStringList* CStringList_Construct(CStringList* self)
     {
-        *(int*)((byte*)self + 4) = 0;
-        *(int*)((byte*)self + 8) = 0;
-        *(int*)((byte*)self + 12) = 0;
+        *(long*)((byte*)self + 8) = 0;
+        *(long*)((byte*)self + 16) = 0;
+        *(long*)((byte*)self + 24) = 0;
         return self;
     }
 
     public static unsafe uint CStringList_GetCount(CStringList* self)
     {
-        int* list = (int*)self;
-        return list[1] == 0 ? 0u : (uint)((list[2] - list[1]) >> 2);
+        long* list = (long*)self;
+        return list[1] == 0 ? 0u : (uint)((list[2] - list[1]) >> 3);
     }
 
     /// <summary>
@@ -619,17 +619,17 @@ internal partial class Module
     [SpecialName]
     public static unsafe CBSP.CBSPEntityPair* CBSPEntityPair_Construct(CBSP.CBSPEntityPair* self)
     {
-        *(int*)self = 0;
-        *(int*)((byte*)self + 4) = 0;
-        *(int*)((byte*)self + 8) = 0;
-        *(int*)((byte*)self + 12) = 0;
+        *(long*)self = 0;
+        *(long*)((byte*)self + 8) = 0;
+        *(long*)((byte*)self + 16) = 0;
+        *(long*)((byte*)self + 24) = 0;
         return self;
     }
 
     public static unsafe void CBSPEntityPair_Destruct(CBSP.CBSPEntityPair* self)
     {
         DeleteArray(*(void**)self);
-        DeleteArray(*(void**)((byte*)self + 4));
+        DeleteArray(*(void**)((byte*)self + 8));
     }
 
     public static unsafe sbyte* CBSPEntityPair_GetKey(CBSP.CBSPEntityPair* self)
@@ -639,33 +639,33 @@ internal partial class Module
 
     public static unsafe sbyte* CBSPEntityPair_GetValue(CBSP.CBSPEntityPair* self)
     {
-        return *(sbyte**)((byte*)self + 4);
+        return *(sbyte**)((byte*)self + 8);
     }
 
     public static unsafe CBSP.CBSPEntityPair* CBSPEntityPair_GetNext(CBSP.CBSPEntityPair* self)
     {
-        return *(CBSP.CBSPEntityPair**)((byte*)self + 12);
+        return *(CBSP.CBSPEntityPair**)((byte*)self + 24);
     }
 
     public static unsafe void CBSPEntityPair_SetNext(CBSP.CBSPEntityPair* self, CBSP.CBSPEntityPair* Next)
     {
-        *(CBSP.CBSPEntityPair**)((byte*)self + 12) = Next;
+        *(CBSP.CBSPEntityPair**)((byte*)self + 24) = Next;
     }
 
     public static unsafe CBSP.CBSPEntityPair* CBSPEntityPair_GetPrevious(CBSP.CBSPEntityPair* self)
     {
-        return *(CBSP.CBSPEntityPair**)((byte*)self + 8);
+        return *(CBSP.CBSPEntityPair**)((byte*)self + 16);
     }
 
     public static unsafe void CBSPEntityPair_SetPrevious(CBSP.CBSPEntityPair* self, CBSP.CBSPEntityPair* Previous)
     {
-        *(CBSP.CBSPEntityPair**)((byte*)self + 8) = Previous;
+        *(CBSP.CBSPEntityPair**)((byte*)self + 16) = Previous;
     }
 
     public static unsafe void* CBSPEntityPair_ScalarDelete(CBSP.CBSPEntityPair* self, uint flags)
     {
         DeleteArray(*(void**)self);
-        DeleteArray(*(void**)((byte*)self + 4));
+        DeleteArray(*(void**)((byte*)self + 8));
         if ((flags & 1u) != 0u)
         {
             delete(self);
@@ -684,8 +684,8 @@ internal partial class Module
         *(int*)entity = -1;
         entity[28] = 0;
         *(int*)(entity + 32) = 0;
-        *(int*)(entity + 40) = 0;
-        *(int*)(entity + 44) = 0;
+        *(long*)(entity + 40) = 0;
+        *(int*)(entity + 48) = 0;
         *(float*)(entity + 12) = 0f;
         *(float*)(entity + 8) = 0f;
         *(float*)(entity + 4) = 0f;
@@ -708,9 +708,9 @@ internal partial class Module
         CBSP.CBSPEntityPair* pair = *(CBSP.CBSPEntityPair**)((byte*)self + 40);
         while (pair != null)
         {
-            CBSP.CBSPEntityPair* next = *(CBSP.CBSPEntityPair**)((byte*)pair + 12);
+            CBSP.CBSPEntityPair* next = *(CBSP.CBSPEntityPair**)((byte*)pair + 24);
             DeleteArray(*(void**)pair);
-            DeleteArray(*(void**)((byte*)pair + 4));
+            DeleteArray(*(void**)((byte*)pair + 8));
             delete(pair);
             pair = next;
         }
@@ -732,9 +732,9 @@ internal partial class Module
         {
             if (stricmp(cKey, *(sbyte**)pair) == 0)
             {
-                return *(sbyte**)((byte*)pair + 4);
+                return *(sbyte**)((byte*)pair + 8);
             }
-            pair = *(CBSP.CBSPEntityPair**)((byte*)pair + 12);
+            pair = *(CBSP.CBSPEntityPair**)((byte*)pair + 24);
         }
         return null;
     }
@@ -753,13 +753,13 @@ internal partial class Module
     public static unsafe CBSP.CBSPVISLeaf* CBSPVISLeaf_Construct(CBSP.CBSPVISLeaf* self)
     {
         *(int*)self = 0;
-        *(int*)((byte*)self + 4) = 0;
+        *(long*)((byte*)self + 8) = 0;
         return self;
     }
 
     public static unsafe void CBSPVISLeaf_Destruct(CBSP.CBSPVISLeaf* self)
     {
-        DeleteArray(*(void**)((byte*)self + 4));
+        DeleteArray(*(void**)((byte*)self + 8));
     }
 
     /// <summary>
@@ -940,17 +940,17 @@ internal partial class Module
 
     public static unsafe CStringList* CBSP_GetWADList(CBSP* self)
     {
-        return *(CStringList**)((byte*)self + 28);
+        return *(CStringList**)((byte*)self + 240);
     }
 
     public static unsafe CBSP.CBSPEntity* CBSP_GetSelectedEntity(CBSP* self)
     {
-        return *(CBSP.CBSPEntity**)((byte*)self + 68);
+        return *(CBSP.CBSPEntity**)((byte*)self + 248);
     }
 
     public static unsafe void CBSP_SetSelectedEntity(CBSP* self, CBSP.CBSPEntity* BSPEntity)
     {
-        *(CBSP.CBSPEntity**)((byte*)self + 68) = BSPEntity;
+        *(CBSP.CBSPEntity**)((byte*)self + 248) = BSPEntity;
     }
 
     /// <summary>

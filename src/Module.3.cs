@@ -171,28 +171,28 @@ internal partial class Module
     [SpecialName]
     public static unsafe std.entity_list* EntityList_Construct(std.entity_list* self)
     {
-        *(void**)((byte*)self + 4) = EntityList_BuyNode(self);
-        *(int*)((byte*)self + 8) = 0;
+        *(void**)((byte*)self + 8) = EntityList_BuyNode(self);
+        *(int*)((byte*)self + 16) = 0;
         return self;
     }
 
     public static unsafe void EntityList_Destruct(std.entity_list* self)
     {
         EntityList_Clear(self);
-        delete(*(void**)((byte*)self + 4));
-        *(void**)((byte*)self + 4) = null;
+        delete(*(void**)((byte*)self + 8));
+        *(void**)((byte*)self + 8) = null;
     }
 
     public static unsafe void EntityList_Tidy(std.entity_list* self)
     {
         EntityList_Clear(self);
-        delete(*(void**)((byte*)self + 4));
-        *(void**)((byte*)self + 4) = null;
+        delete(*(void**)((byte*)self + 8));
+        *(void**)((byte*)self + 8) = null;
     }
 
     public static unsafe std.entity_list.iterator* EntityList_End(std.entity_list* self, std.entity_list.iterator* result)
     {
-        *(void**)result = *(void**)((byte*)self + 4);
+        *(void**)result = *(void**)((byte*)self + 8);
         return result;
     }
 
@@ -208,17 +208,17 @@ internal partial class Module
 
     public static unsafe std.entity_list_nod._Node** EntityList_PrevNode(std.entity_list_nod._Node* _Pnode)
     {
-        return (std.entity_list_nod._Node**)((byte*)_Pnode + 4);
+        return (std.entity_list_nod._Node**)((byte*)_Pnode + 8);
     }
 
     public static unsafe CBSP.CBSPEntity** EntityList_NodeValue(std.entity_list_nod._Node* _Pnode)
     {
-        return (CBSP.CBSPEntity**)((byte*)_Pnode + 8);
+        return (CBSP.CBSPEntity**)((byte*)_Pnode + 16);
     }
 
     public static unsafe CBSP.CBSPEntity** EntityListIterator_Dereference(std.entity_list.iterator* self)
     {
-        return (CBSP.CBSPEntity**)(*(byte**)self + 8);
+        return (CBSP.CBSPEntity**)(*(byte**)self + 16);
     }
 
     [SpecialName]
@@ -236,7 +236,7 @@ internal partial class Module
 
     public static unsafe CBSP.CBSPEntity** EntityListConstIterator_Dereference(std.entity_list.const_iterator* self)
     {
-        return (CBSP.CBSPEntity**)(*(byte**)self + 8);
+        return (CBSP.CBSPEntity**)(*(byte**)self + 16);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -268,8 +268,8 @@ internal partial class Module
 
     public static unsafe std.entity_list_nod._Node* EntityNodeAllocator_Allocate(std.entity_node_allocator* self, uint _Count)
     {
-        // Each node is 12 bytes: next, previous, and an entity pointer.
-        return (std.entity_list_nod._Node*)@new(_Count * 12u);
+        // Each node is 24 bytes: next, previous, and an entity pointer.
+        return (std.entity_list_nod._Node*)@new(_Count * 24u);
     }
 
     [SpecialName]
@@ -282,8 +282,8 @@ internal partial class Module
     public static unsafe std.entity_list_nod._Node* EntityListNode_Construct(std.entity_list_nod._Node* self, std.entity_list_nod._Node* _Nextarg, std.entity_list_nod._Node* _Prevarg, CBSP.CBSPEntity** _Myvalarg)
     {
         *(std.entity_list_nod._Node**)self = _Nextarg;
-        *(std.entity_list_nod._Node**)((byte*)self + 4) = _Prevarg;
-        *(CBSP.CBSPEntity**)((byte*)self + 8) = *_Myvalarg;
+        *(std.entity_list_nod._Node**)((byte*)self + 8) = _Prevarg;
+        *(CBSP.CBSPEntity**)((byte*)self + 16) = *_Myvalarg;
         return self;
     }
 
@@ -293,7 +293,7 @@ internal partial class Module
 
     public static unsafe std.entity_list_nod._Node* AllocateEntityNodes(uint _Count, std.entity_list_nod._Node* type)
     {
-        return (std.entity_list_nod._Node*)@new(_Count * 12u);
+        return (std.entity_list_nod._Node*)@new(_Count * 24u);
     }
 
     public static unsafe uint EntityAllocator_MaxSize(std.entity_allocator* self)
@@ -364,15 +364,15 @@ internal partial class Module
     [SpecialName]
     public static unsafe std.string_vector* StringVector_Construct(std.string_vector* self)
     {
-        *(int*)((byte*)self + 4) = 0;
-        *(int*)((byte*)self + 8) = 0;
-        *(int*)((byte*)self + 12) = 0;
+        *(long*)((byte*)self + 8) = 0;
+        *(long*)((byte*)self + 16) = 0;
+        *(long*)((byte*)self + 24) = 0;
         return self;
     }
 
     public static unsafe void StringVector_Destruct(std.string_vector* self)
     {
-        void** fields = (void**)((byte*)self + 4);
+        void** fields = (void**)((byte*)self + 8);
         if (fields[0] != null)
         {
             delete(fields[0]);
@@ -384,31 +384,31 @@ internal partial class Module
 
     public static unsafe uint StringVector_Size(std.string_vector* self)
     {
-        int* vector = (int*)self;
-        return vector[1] == 0 ? 0u : (uint)((vector[2] - vector[1]) >> 2);
+        long* vector = (long*)self;
+        return vector[1] == 0 ? 0u : (uint)((vector[2] - vector[1]) >> 3);
     }
 
     public static unsafe uint StringVector_Capacity(std.string_vector* self)
     {
-        int* vector = (int*)self;
-        return vector[1] == 0 ? 0u : (uint)((vector[3] - vector[1]) >> 2);
+        long* vector = (long*)self;
+        return vector[1] == 0 ? 0u : (uint)((vector[3] - vector[1]) >> 3);
     }
 
     public static unsafe std.string_vector.iterator* StringVector_Begin(std.string_vector* self, std.string_vector.iterator* result)
     {
-        *(void**)result = *(void**)((byte*)self + 4);
+        *(void**)result = *(void**)((byte*)self + 8);
         return result;
     }
 
     public static unsafe std.string_vector.const_iterator* StringVector_Begin(std.string_vector* self, std.string_vector.const_iterator* result)
     {
-        *(void**)result = *(void**)((byte*)self + 4);
+        *(void**)result = *(void**)((byte*)self + 8);
         return result;
     }
 
     public static unsafe std.string_vector.iterator* StringVector_End(std.string_vector* self, std.string_vector.iterator* result)
     {
-        *(void**)result = *(void**)((byte*)self + 8);
+        *(void**)result = *(void**)((byte*)self + 16);
         return result;
     }
 
@@ -419,7 +419,7 @@ internal partial class Module
     [return: MarshalAs(UnmanagedType.U1)]
     public static unsafe bool StringVector_Buy(std.string_vector* self, uint _Capacity)
     {
-        byte** fields = (byte**)((byte*)self + 4);
+        byte** fields = (byte**)((byte*)self + 8);
         fields[0] = null;
         fields[1] = null;
         fields[2] = null;
@@ -431,7 +431,7 @@ internal partial class Module
         {
             StringVector_ThrowLengthError(self);
         }
-        uint size = _Capacity * 4u;
+        uint size = _Capacity * 8u;
         byte* buffer = (byte*)@new(size);
         fields[0] = buffer;
         fields[1] = buffer;
@@ -441,7 +441,7 @@ internal partial class Module
 
     public static unsafe void StringVector_Tidy(std.string_vector* self)
     {
-        void** fields = (void**)((byte*)self + 4);
+        void** fields = (void**)((byte*)self + 8);
         if (fields[0] != null)
         {
             delete(fields[0]);
@@ -453,7 +453,7 @@ internal partial class Module
 
     public static unsafe void StringVector_Deallocate(std.string_vector* self)
     {
-        void** fields = (void**)((byte*)self + 4);
+        void** fields = (void**)((byte*)self + 8);
         if (fields[0] != null)
         {
             delete(fields[0]);
@@ -466,7 +466,7 @@ internal partial class Module
     public static unsafe sbyte** StringVector_UninitializedFill(std.string_vector* self, sbyte** _Ptr, uint _Count, sbyte** _Val)
     {
         UninitializedFillStrings(_Ptr, _Count, _Val, (std.cstring_allocator*)self, new std._Scalar_ptr_iterator_tag());
-        return (sbyte**)((byte*)_Ptr + _Count * 4u);
+        return (sbyte**)((byte*)_Ptr + _Count * 8u);
     }
 
     public static unsafe uint StringVector_MaxSize(std.string_vector* self)
@@ -508,7 +508,7 @@ internal partial class Module
 
     public static unsafe sbyte** CStringAllocator_Allocate(std.cstring_allocator* self, uint _Count)
     {
-        return (sbyte**)@new(_Count << 2);
+        return (sbyte**)@new(_Count << 3);
     }
 
     public static unsafe uint CStringAllocator_MaxSize(std.cstring_allocator* self)
@@ -530,7 +530,7 @@ internal partial class Module
 
     public static unsafe std.string_vector.iterator* StringVectorIterator_AddAssign(std.string_vector.iterator* self, int _Off)
     {
-        *(byte**)self += _Off << 2;
+        *(byte**)self += _Off << 3;
         return self;
     }
 
@@ -548,13 +548,13 @@ internal partial class Module
 
     public static unsafe std.string_vector.const_iterator* StringVectorConstIterator_AddAssign(std.string_vector.const_iterator* self, int _Off)
     {
-        *(byte**)self += _Off << 2;
+        *(byte**)self += _Off << 3;
         return self;
     }
 
     public static unsafe int StringVectorConstIterator_Difference(std.string_vector.const_iterator* self, std.string_vector.const_iterator* _Right)
     {
-        return (int)(*(byte**)self - *(byte**)_Right) >> 2;
+        return (int)(*(byte**)self - *(byte**)_Right) >> 3;
     }
 
     public static unsafe void UninitializedFillStrings(sbyte** _First, uint _Count, sbyte** _Val, std.cstring_allocator* _Al)
@@ -604,7 +604,7 @@ internal partial class Module
     {
         // Copies the range so that it ends at _Dest. memmove is used because the source and
         // destination may overlap when elements shift within one buffer.
-        uint size = (uint)(_Last - _First) * 4u;
+        uint size = (uint)(_Last - _First) * 8u;
         return (sbyte**)memmove((byte*)_Dest - size, _First, size);
     }
 
@@ -615,14 +615,14 @@ internal partial class Module
 
     public static unsafe sbyte** UninitializedCopyStrings(sbyte** _First, sbyte** _Last, sbyte** _Dest, std.cstring_allocator* allocator, std._Scalar_ptr_iterator_tag tag)
     {
-        uint size = (uint)(_Last - _First) * 4u;
+        uint size = (uint)(_Last - _First) * 8u;
         // The return value is the end of the copied range, which is where the next element goes.
         return (sbyte**)((byte*)memmove(_Dest, _First, size) + size);
     }
 
     public static unsafe sbyte** AllocateStrings(uint _Count, sbyte** type)
     {
-        return (sbyte**)@new(_Count << 2);
+        return (sbyte**)@new(_Count << 3);
     }
 
     public static unsafe std._Scalar_ptr_iterator_tag StringPtrIteratorCategory(sbyte** first, sbyte** last)
@@ -632,46 +632,46 @@ internal partial class Module
 
     public static unsafe uint TextureInfoVector_Size(std.texture_info_vector* self)
     {
-        int* vector = (int*)self;
+        long* vector = (long*)self;
         return vector[1] == 0 ? 0u : (uint)((vector[2] - vector[1]) / 72);
     }
 
     public static unsafe uint TextureInfoVector_Capacity(std.texture_info_vector* self)
     {
-        int* vector = (int*)self;
+        long* vector = (long*)self;
         return vector[1] == 0 ? 0u : (uint)((vector[3] - vector[1]) / 72);
     }
 
     public static unsafe std.texture_info_vector.iterator* TextureInfoVector_Begin(std.texture_info_vector* self, std.texture_info_vector.iterator* result)
     {
-        *(void**)result = *(void**)((byte*)self + 4);
+        *(void**)result = *(void**)((byte*)self + 8);
         return result;
     }
 
     public static unsafe std.texture_info_vector.const_iterator* TextureInfoVector_Begin(std.texture_info_vector* self, std.texture_info_vector.const_iterator* result)
     {
-        *(void**)result = *(void**)((byte*)self + 4);
+        *(void**)result = *(void**)((byte*)self + 8);
         return result;
     }
 
     public static unsafe std.texture_info_vector.iterator* TextureInfoVector_End(std.texture_info_vector* self, std.texture_info_vector.iterator* result)
     {
-        *(void**)result = *(void**)((byte*)self + 8);
+        *(void**)result = *(void**)((byte*)self + 16);
         return result;
     }
 
     [SpecialName]
     public static unsafe std.texture_info_vector* TextureInfoVector_Construct(std.texture_info_vector* self)
     {
-        *(int*)((byte*)self + 4) = 0;
-        *(int*)((byte*)self + 8) = 0;
-        *(int*)((byte*)self + 12) = 0;
+        *(long*)((byte*)self + 8) = 0;
+        *(long*)((byte*)self + 16) = 0;
+        *(long*)((byte*)self + 24) = 0;
         return self;
     }
 
     public static unsafe void TextureInfoVector_Destruct(std.texture_info_vector* self)
     {
-        void** fields = (void**)((byte*)self + 4);
+        void** fields = (void**)((byte*)self + 8);
         if (fields[0] != null)
         {
             delete(fields[0]);
@@ -683,7 +683,7 @@ internal partial class Module
 
     public static unsafe void TextureInfoVector_Tidy(std.texture_info_vector* self)
     {
-        void** fields = (void**)((byte*)self + 4);
+        void** fields = (void**)((byte*)self + 8);
         if (fields[0] != null)
         {
             delete(fields[0]);
@@ -695,7 +695,7 @@ internal partial class Module
 
     public static unsafe void TextureInfoVector_Deallocate(std.texture_info_vector* self)
     {
-        void** fields = (void**)((byte*)self + 4);
+        void** fields = (void**)((byte*)self + 8);
         if (fields[0] != null)
         {
             delete(fields[0]);
@@ -708,7 +708,7 @@ internal partial class Module
     [return: MarshalAs(UnmanagedType.U1)]
     public static unsafe bool TextureInfoVector_Buy(std.texture_info_vector* self, uint _Capacity)
     {
-        byte** fields = (byte**)((byte*)self + 4);
+        byte** fields = (byte**)((byte*)self + 8);
         fields[0] = null;
         fields[1] = null;
         fields[2] = null;
@@ -914,15 +914,15 @@ internal partial class Module
     [SpecialName]
     public static unsafe CTextureManager* CTextureManager_Construct(CTextureManager* self)
     {
-        *(int*)((byte*)self + 4) = 0;
-        *(int*)((byte*)self + 8) = 0;
-        *(int*)((byte*)self + 12) = 0;
+        *(long*)((byte*)self + 8) = 0;
+        *(long*)((byte*)self + 16) = 0;
+        *(long*)((byte*)self + 24) = 0;
         return self;
     }
 
     public static unsafe uint CTextureManager_GetTextureCount(CTextureManager* self)
     {
-        int* manager = (int*)self;
+        long* manager = (long*)self;
         return manager[1] == 0 ? 0u : (uint)((manager[2] - manager[1]) / 72);
     }
 
@@ -962,13 +962,13 @@ internal partial class Module
 
     public static unsafe uint CProfiler_GetProfileCount(CProfiler* self)
     {
-        int* vector = (int*)((byte*)self + 8);
+        long* vector = (long*)((byte*)self + 8);
         return vector[1] == 0 ? 0u : (uint)((vector[2] - vector[1]) / 144);
     }
 
     public static unsafe void CProfiler_Destruct(CProfiler* self)
     {
-        void** fields = (void**)((byte*)self + 12);
+        void** fields = (void**)((byte*)self + 16);
         if (fields[0] != null)
         {
             delete(fields[0]);
@@ -991,15 +991,15 @@ internal partial class Module
     [SpecialName]
     public static unsafe std.profile_info_vector* ProfileInfoVector_Construct(std.profile_info_vector* self)
     {
-        *(int*)((byte*)self + 4) = 0;
-        *(int*)((byte*)self + 8) = 0;
-        *(int*)((byte*)self + 12) = 0;
+        *(long*)((byte*)self + 8) = 0;
+        *(long*)((byte*)self + 16) = 0;
+        *(long*)((byte*)self + 24) = 0;
         return self;
     }
 
     public static unsafe void ProfileInfoVector_Destruct(std.profile_info_vector* self)
     {
-        void** fields = (void**)((byte*)self + 4);
+        void** fields = (void**)((byte*)self + 8);
         if (fields[0] != null)
         {
             delete(fields[0]);
@@ -1011,7 +1011,7 @@ internal partial class Module
 
     public static unsafe void ProfileInfoVector_Tidy(std.profile_info_vector* self)
     {
-        void** fields = (void**)((byte*)self + 4);
+        void** fields = (void**)((byte*)self + 8);
         if (fields[0] != null)
         {
             delete(fields[0]);
@@ -1023,32 +1023,32 @@ internal partial class Module
 
     public static unsafe uint ProfileInfoVector_Size(std.profile_info_vector* self)
     {
-        int* vector = (int*)self;
+        long* vector = (long*)self;
         return vector[1] == 0 ? 0u : (uint)((vector[2] - vector[1]) / 144);
     }
 
     public static unsafe uint ProfileInfoVector_Capacity(std.profile_info_vector* self)
     {
-        int* vector = (int*)self;
+        long* vector = (long*)self;
         return vector[1] == 0 ? 0u : (uint)((vector[3] - vector[1]) / 144);
     }
 
     public static unsafe std.profile_info_vector.iterator* ProfileInfoVector_Begin(std.profile_info_vector* self, std.profile_info_vector.iterator* result)
     {
-        *(void**)result = *(void**)((byte*)self + 4);
+        *(void**)result = *(void**)((byte*)self + 8);
         return result;
     }
 
     public static unsafe std.profile_info_vector.iterator* ProfileInfoVector_End(std.profile_info_vector* self, std.profile_info_vector.iterator* result)
     {
-        *(void**)result = *(void**)((byte*)self + 8);
+        *(void**)result = *(void**)((byte*)self + 16);
         return result;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     public static unsafe bool ProfileInfoVector_Buy(std.profile_info_vector* self, uint _Capacity)
     {
-        byte** fields = (byte**)((byte*)self + 4);
+        byte** fields = (byte**)((byte*)self + 8);
         fields[0] = null;
         fields[1] = null;
         fields[2] = null;
@@ -1201,35 +1201,35 @@ internal partial class Module
     [SpecialName]
     public static unsafe std.log_object_list* LogObjectList_Construct(std.log_object_list* self)
     {
-        *(void**)((byte*)self + 4) = LogObjectList_BuyNode(self);
-        *(int*)((byte*)self + 8) = 0;
+        *(void**)((byte*)self + 8) = LogObjectList_BuyNode(self);
+        *(int*)((byte*)self + 16) = 0;
         return self;
     }
 
     public static unsafe void LogObjectList_Destruct(std.log_object_list* self)
     {
         LogObjectList_Clear(self);
-        delete(*(void**)((byte*)self + 4));
-        *(void**)((byte*)self + 4) = null;
+        delete(*(void**)((byte*)self + 8));
+        *(void**)((byte*)self + 8) = null;
     }
 
     public static unsafe void LogObjectList_Tidy(std.log_object_list* self)
     {
         LogObjectList_Clear(self);
-        delete(*(void**)((byte*)self + 4));
-        *(void**)((byte*)self + 4) = null;
+        delete(*(void**)((byte*)self + 8));
+        *(void**)((byte*)self + 8) = null;
     }
 
     public static unsafe std.log_object_list.iterator* LogObjectList_End(std.log_object_list* self, std.log_object_list.iterator* result)
     {
-        *(void**)result = *(void**)((byte*)self + 4);
+        *(void**)result = *(void**)((byte*)self + 8);
         return result;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     public static unsafe bool LogObjectList_Empty(std.log_object_list* self)
     {
-        return *(int*)((byte*)self + 8) == 0;
+        return *(int*)((byte*)self + 16) == 0;
     }
 
     public static unsafe uint LogObjectList_MaxSize(std.log_object_list* self)
@@ -1239,7 +1239,7 @@ internal partial class Module
 
     public static unsafe CLogObject** LogObjectListIterator_Dereference(std.log_object_list.iterator* self)
     {
-        return (CLogObject**)(*(byte**)self + 8);
+        return (CLogObject**)(*(byte**)self + 16);
     }
 
     [SpecialName]
@@ -1257,7 +1257,7 @@ internal partial class Module
 
     public static unsafe CLogObject** LogObjectListConstIterator_Dereference(std.log_object_list.const_iterator* self)
     {
-        return (CLogObject**)(*(byte**)self + 8);
+        return (CLogObject**)(*(byte**)self + 16);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -1285,12 +1285,12 @@ internal partial class Module
 
     public static unsafe std.log_object_list_nod._Node** LogObjectList_PrevNode(std.log_object_list_nod._Node* _Pnode)
     {
-        return (std.log_object_list_nod._Node**)((byte*)_Pnode + 4);
+        return (std.log_object_list_nod._Node**)((byte*)_Pnode + 8);
     }
 
     public static unsafe CLogObject** LogObjectList_NodeValue(std.log_object_list_nod._Node* _Pnode)
     {
-        return (CLogObject**)((byte*)_Pnode + 8);
+        return (CLogObject**)((byte*)_Pnode + 16);
     }
 
     [SpecialName]
@@ -1339,7 +1339,7 @@ internal partial class Module
 
     public static unsafe std.log_object_list_nod._Node* LogObjectNodeAllocator_Allocate(std.log_object_node_allocator* self, uint _Count)
     {
-        return (std.log_object_list_nod._Node*)@new(_Count * 12u);
+        return (std.log_object_list_nod._Node*)@new(_Count * 24u);
     }
 
     [SpecialName]
@@ -1370,8 +1370,8 @@ internal partial class Module
     public static unsafe std.log_object_list_nod._Node* LogObjectListNode_Construct(std.log_object_list_nod._Node* self, std.log_object_list_nod._Node* _Nextarg, std.log_object_list_nod._Node* _Prevarg, CLogObject** _Myvalarg)
     {
         *(std.log_object_list_nod._Node**)self = _Nextarg;
-        *(std.log_object_list_nod._Node**)((byte*)self + 4) = _Prevarg;
-        *(CLogObject**)((byte*)self + 8) = *_Myvalarg;
+        *(std.log_object_list_nod._Node**)((byte*)self + 8) = _Prevarg;
+        *(CLogObject**)((byte*)self + 16) = *_Myvalarg;
         return self;
     }
 
@@ -1381,7 +1381,7 @@ internal partial class Module
 
     public static unsafe std.log_object_list_nod._Node* AllocateLogObjectNodes(uint _Count, std.log_object_list_nod._Node* type)
     {
-        return (std.log_object_list_nod._Node*)@new(_Count * 12u);
+        return (std.log_object_list_nod._Node*)@new(_Count * 24u);
     }
 
     /// <summary>
@@ -1403,15 +1403,15 @@ internal partial class Module
     [SpecialName]
     public static unsafe std.package_vector* PackageVector_Construct(std.package_vector* self)
     {
-        *(int*)((byte*)self + 4) = 0;
-        *(int*)((byte*)self + 8) = 0;
-        *(int*)((byte*)self + 12) = 0;
+        *(long*)((byte*)self + 8) = 0;
+        *(long*)((byte*)self + 16) = 0;
+        *(long*)((byte*)self + 24) = 0;
         return self;
     }
 
     public static unsafe void PackageVector_Destruct(std.package_vector* self)
     {
-        void** fields = (void**)((byte*)self + 4);
+        void** fields = (void**)((byte*)self + 8);
         if (fields[0] != null)
         {
             delete(fields[0]);
@@ -1423,7 +1423,7 @@ internal partial class Module
 
     public static unsafe void PackageVector_Tidy(std.package_vector* self)
     {
-        void** fields = (void**)((byte*)self + 4);
+        void** fields = (void**)((byte*)self + 8);
         if (fields[0] != null)
         {
             delete(fields[0]);
@@ -1435,7 +1435,7 @@ internal partial class Module
 
     public static unsafe void PackageVector_Deallocate(std.package_vector* self)
     {
-        void** fields = (void**)((byte*)self + 4);
+        void** fields = (void**)((byte*)self + 8);
         if (fields[0] != null)
         {
             delete(fields[0]);
@@ -1447,38 +1447,38 @@ internal partial class Module
 
     public static unsafe uint PackageVector_Size(std.package_vector* self)
     {
-        int* vector = (int*)self;
-        return vector[1] == 0 ? 0u : (uint)((vector[2] - vector[1]) >> 2);
+        long* vector = (long*)self;
+        return vector[1] == 0 ? 0u : (uint)((vector[2] - vector[1]) >> 3);
     }
 
     public static unsafe uint PackageVector_Capacity(std.package_vector* self)
     {
-        int* vector = (int*)self;
-        return vector[1] == 0 ? 0u : (uint)((vector[3] - vector[1]) >> 2);
+        long* vector = (long*)self;
+        return vector[1] == 0 ? 0u : (uint)((vector[3] - vector[1]) >> 3);
     }
 
     public static unsafe std.package_vector.iterator* PackageVector_Begin(std.package_vector* self, std.package_vector.iterator* result)
     {
-        *(void**)result = *(void**)((byte*)self + 4);
+        *(void**)result = *(void**)((byte*)self + 8);
         return result;
     }
 
     public static unsafe std.package_vector.const_iterator* PackageVector_Begin(std.package_vector* self, std.package_vector.const_iterator* result)
     {
-        *(void**)result = *(void**)((byte*)self + 4);
+        *(void**)result = *(void**)((byte*)self + 8);
         return result;
     }
 
     public static unsafe std.package_vector.iterator* PackageVector_End(std.package_vector* self, std.package_vector.iterator* result)
     {
-        *(void**)result = *(void**)((byte*)self + 8);
+        *(void**)result = *(void**)((byte*)self + 16);
         return result;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     public static unsafe bool PackageVector_Buy(std.package_vector* self, uint _Capacity)
     {
-        byte** fields = (byte**)((byte*)self + 4);
+        byte** fields = (byte**)((byte*)self + 8);
         fields[0] = null;
         fields[1] = null;
         fields[2] = null;
@@ -1490,7 +1490,7 @@ internal partial class Module
         {
             PackageVector_ThrowLengthError(self);
         }
-        uint size = _Capacity * 4u;
+        uint size = _Capacity * 8u;
         byte* buffer = (byte*)@new(size);
         fields[0] = buffer;
         fields[1] = buffer;
@@ -1501,7 +1501,7 @@ internal partial class Module
     public static unsafe CPackage** PackageVector_UninitializedFill(std.package_vector* self, CPackage** _Ptr, uint _Count, CPackage** _Val)
     {
         UninitializedFillPackages(_Ptr, _Count, _Val, (std.package_allocator*)self, new std._Scalar_ptr_iterator_tag());
-        return (CPackage**)((byte*)_Ptr + _Count * 4u);
+        return (CPackage**)((byte*)_Ptr + _Count * 8u);
     }
 
     public static unsafe uint PackageVector_MaxSize(std.package_vector* self)
@@ -1543,7 +1543,7 @@ internal partial class Module
 
     public static unsafe CPackage** PackageAllocator_Allocate(std.package_allocator* self, uint _Count)
     {
-        return (CPackage**)@new(_Count << 2);
+        return (CPackage**)@new(_Count << 3);
     }
 
     public static unsafe uint PackageAllocator_MaxSize(std.package_allocator* self)
@@ -1570,13 +1570,13 @@ internal partial class Module
 
     public static unsafe std.package_vector.const_iterator* PackageVectorConstIterator_AddAssign(std.package_vector.const_iterator* self, int _Off)
     {
-        *(byte**)self += _Off << 2;
+        *(byte**)self += _Off << 3;
         return self;
     }
 
     public static unsafe int PackageVectorConstIterator_Difference(std.package_vector.const_iterator* self, std.package_vector.const_iterator* _Right)
     {
-        return (int)(*(byte**)self - *(byte**)_Right) >> 2;
+        return (int)(*(byte**)self - *(byte**)_Right) >> 3;
     }
 
     [SpecialName]
@@ -1588,7 +1588,7 @@ internal partial class Module
 
     public static unsafe std.package_vector.iterator* PackageVectorIterator_AddAssign(std.package_vector.iterator* self, int _Off)
     {
-        *(byte**)self += _Off << 2;
+        *(byte**)self += _Off << 3;
         return self;
     }
 
@@ -1637,7 +1637,7 @@ internal partial class Module
 
     public static unsafe CPackage** CopyPackagesBackward(CPackage** _First, CPackage** _Last, CPackage** _Dest, std._Scalar_ptr_iterator_tag tag)
     {
-        uint size = (uint)(_Last - _First) * 4u;
+        uint size = (uint)(_Last - _First) * 8u;
         return (CPackage**)memmove((byte*)_Dest - size, _First, size);
     }
 
@@ -1648,13 +1648,13 @@ internal partial class Module
 
     public static unsafe CPackage** UninitializedCopyPackages(CPackage** _First, CPackage** _Last, CPackage** _Dest, std.package_allocator* allocator, std._Scalar_ptr_iterator_tag tag)
     {
-        uint size = (uint)(_Last - _First) * 4u;
+        uint size = (uint)(_Last - _First) * 8u;
         return (CPackage**)((byte*)memmove(_Dest, _First, size) + size);
     }
 
     public static unsafe CPackage** AllocatePackages(uint _Count, CPackage** type)
     {
-        return (CPackage**)@new(_Count << 2);
+        return (CPackage**)@new(_Count << 3);
     }
 
     public static unsafe std._Scalar_ptr_iterator_tag PackagePtrIteratorCategory(CPackage** first, CPackage** last)
@@ -1697,17 +1697,17 @@ internal partial class Module
 
     public static unsafe CFreeLookCamera* CBSPEngine_GetCamera(CBSPEngine* self)
     {
-        return *(CFreeLookCamera**)((byte*)self + 52);
+        return *(CFreeLookCamera**)((byte*)self + 112);
     }
 
     public static unsafe CBSP* CBSPEngine_GetBSP(CBSPEngine* self)
     {
-        return *(CBSP**)((byte*)self + 100);
+        return *(CBSP**)((byte*)self + 200);
     }
 
     public static unsafe CPTS* CBSPEngine_GetPTS(CBSPEngine* self)
     {
-        return *(CPTS**)((byte*)self + 104);
+        return *(CPTS**)((byte*)self + 208);
     }
 
     /// <summary>
@@ -1716,17 +1716,17 @@ internal partial class Module
     /// </summary>
     public static unsafe void CBSPEngine_Destroy(CBSPEngine* self)
     {
-        CTextureManager_Clear(*(CTextureManager**)((byte*)self + 60));
-        CText_Destroy(*(CText**)((byte*)self + 92));
-        CSky_Unload(*(CSky**)((byte*)self + 96));
-        CBSP_Unload(*(CBSP**)((byte*)self + 100));
-        CPTS_Unload(*(CPTS**)((byte*)self + 104));
+        CTextureManager_Clear(*(CTextureManager**)((byte*)self + 128));
+        CText_Destroy(*(CText**)((byte*)self + 184));
+        CSky_Unload(*(CSky**)((byte*)self + 192));
+        CBSP_Unload(*(CBSP**)((byte*)self + 200));
+        CPTS_Unload(*(CPTS**)((byte*)self + 208));
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     public static unsafe bool CBSPEngine_IsMapLoaded(CBSPEngine* self)
     {
-        return CBSP_GetLoaded(*(CBSP**)((byte*)self + 100));
+        return CBSP_GetLoaded(*(CBSP**)((byte*)self + 200));
     }
 
     /// <summary>
@@ -1736,10 +1736,10 @@ internal partial class Module
     public static unsafe void CBSPEngine_UnloadMap(CBSPEngine* self)
     {
         CEngine_MakeCurrent((CEngine*)self);
-        CTextureManager_Clear(*(CTextureManager**)((byte*)self + 60));
-        CSky_Unload(*(CSky**)((byte*)self + 96));
-        CBSP_Unload(*(CBSP**)((byte*)self + 100));
-        CPTS_Unload(*(CPTS**)((byte*)self + 104));
+        CTextureManager_Clear(*(CTextureManager**)((byte*)self + 128));
+        CSky_Unload(*(CSky**)((byte*)self + 192));
+        CBSP_Unload(*(CBSP**)((byte*)self + 200));
+        CPTS_Unload(*(CPTS**)((byte*)self + 208));
         CEngine_ReleaseCurrent((CEngine*)self);
     }
 
@@ -1750,13 +1750,13 @@ internal partial class Module
     /// </summary>
     public static unsafe void CBSPEngine_MousePick(CBSPEngine* self, int X, int Y)
     {
-        CMousePicker_Begin(*(CMousePicker**)((byte*)self + 64), X, Y, 3, 3);
+        CMousePicker_Begin(*(CMousePicker**)((byte*)self + 136), X, Y, 3, 3);
         CEngine_SetPerspective((CEngine*)self);
-        CCamera_Look(*(CCamera**)((byte*)self + 52));
-        CFrustum_Update(*(CFrustum**)((byte*)self + 56));
-        CBSP_RenderPick(*(CBSP**)((byte*)self + 100));
-        CMousePicker_End(*(CMousePicker**)((byte*)self + 64));
-        CBSP_ProcessPick(*(CBSP**)((byte*)self + 100));
+        CCamera_Look(*(CCamera**)((byte*)self + 112));
+        CFrustum_Update(*(CFrustum**)((byte*)self + 120));
+        CBSP_RenderPick(*(CBSP**)((byte*)self + 200));
+        CMousePicker_End(*(CMousePicker**)((byte*)self + 136));
+        CBSP_ProcessPick(*(CBSP**)((byte*)self + 200));
     }
 
     /// <summary>
@@ -1786,7 +1786,7 @@ internal partial class Module
     public static unsafe bool CEngine_MakeCurrent(CEngine* self)
     {
         // Returns true only when wglMakeCurrent succeeds with exactly 1.
-        return wglMakeCurrent(*(HDC__**)((byte*)self + 8), *(HGLRC__**)((byte*)self + 12)) == 1;
+        return wglMakeCurrent(*(HDC__**)((byte*)self + 8), *(HGLRC__**)((byte*)self + 40)) == 1;
     }
 
     public static unsafe void CEngine_ReleaseCurrent(CEngine* self)
@@ -1869,7 +1869,7 @@ internal partial class Module
     /// </summary>
     public static unsafe sbyte* CEngine_GetExtensions(CEngine* self)
     {
-        wglMakeCurrent(*(HDC__**)((byte*)self + 8), *(HGLRC__**)((byte*)self + 12));
+        wglMakeCurrent(*(HDC__**)((byte*)self + 8), *(HGLRC__**)((byte*)self + 40));
         byte* extensions = glGetString(GL_EXTENSIONS);
         wglMakeCurrent(null, null);
         return (sbyte*)extensions;
@@ -1951,13 +1951,13 @@ internal partial class Module
     public static unsafe CMousePicker* CMousePicker_Construct(CMousePicker* self, uint uiBufferSize)
     {
         *(uint*)self = uiBufferSize;
-        *(void**)((byte*)self + 4) = @new(uiBufferSize << 2);
+        *(void**)((byte*)self + 8) = @new(uiBufferSize << 2);
         return self;
     }
 
     public static unsafe void CMousePicker_Destruct(CMousePicker* self)
     {
-        delete(*(void**)((byte*)self + 4));
+        delete(*(void**)((byte*)self + 8));
     }
 
     /// <summary>
@@ -1970,14 +1970,14 @@ internal partial class Module
         glPopMatrix();
         glMatrixMode(GL_MODELVIEW);
         glFlush();
-        *(int*)((byte*)self + 8) = glRenderMode(GL_RENDER);
+        *(int*)((byte*)self + 16) = glRenderMode(GL_RENDER);
         CMousePicker_ProcessHits(self);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     public static unsafe bool CMousePicker_HasHit(CMousePicker* self)
     {
-        return *(int*)((byte*)self + 8) > 0;
+        return *(int*)((byte*)self + 16) > 0;
     }
 
     /// <summary>
@@ -1985,9 +1985,9 @@ internal partial class Module
     /// </summary>
     public static unsafe uint CMousePicker_GetSelection(CMousePicker* self)
     {
-        if (*(int*)((byte*)self + 8) > 0)
+        if (*(int*)((byte*)self + 16) > 0)
         {
-            return (uint)*(int*)((byte*)self + 12);
+            return (uint)*(int*)((byte*)self + 20);
         }
         return uint.MaxValue;
     }
@@ -2047,8 +2047,8 @@ internal partial class Module
     {
         *(byte*)self = 0;
         *(int*)((byte*)self + 4) = 0;
-        *(int*)((byte*)self + 8) = 0;
-        *(CLog**)((byte*)self + 12) = Log;
+        *(long*)((byte*)self + 8) = 0;
+        *(CLog**)((byte*)self + 16) = Log;
         return self;
     }
 
@@ -2100,9 +2100,9 @@ internal partial class Module
     public static unsafe CSky* CSky_Construct(CSky* self, CLog* Log, CResourceLocator* ResourceLocator, CTextureManager* TextureManager)
     {
         *(byte*)self = 0;
-        *(CLog**)((byte*)self + 28) = Log;
-        *(CResourceLocator**)((byte*)self + 32) = ResourceLocator;
-        *(CTextureManager**)((byte*)self + 36) = TextureManager;
+        *(CLog**)((byte*)self + 32) = Log;
+        *(CResourceLocator**)((byte*)self + 40) = ResourceLocator;
+        *(CTextureManager**)((byte*)self + 48) = TextureManager;
         return self;
     }
 

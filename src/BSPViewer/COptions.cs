@@ -20,16 +20,16 @@ namespace BSPViewer
             this.ResourceLocator = ResourceLocator;
             this.SpecialEntities = SpecialEntities;
             this.InitializeComponent();
-            for (uint i = 0; i < CResourceLocator.NumPackages(this.ResourceLocator); i++)
+            for (uint i = 0; i < Module.CResourceLocator_GetPackageCount(this.ResourceLocator); i++)
             {
                 // new string(sbyte*) reads a null-terminated string in the system ANSI code page.
-                this.lstPackages.Items.Add(new string(CResourceLocator.PackageName(this.ResourceLocator, i)));
+                this.lstPackages.Items.Add(new string(Module.CResourceLocator_GetPackageName(this.ResourceLocator, i)));
             }
-            this.txtMOD.Text = new string(CResourceLocator.MOD(this.ResourceLocator));
-            this.txtUserPath.Text = new string(CResourceLocator.UserPath(this.ResourceLocator));
-            for (uint i = 0; i < CStringList.Count(this.SpecialEntities); i++)
+            this.txtMOD.Text = new string(Module.CResourceLocator_GetMOD(this.ResourceLocator));
+            this.txtUserPath.Text = new string(Module.CResourceLocator_GetUserPath(this.ResourceLocator));
+            for (uint i = 0; i < Module.CStringList_GetCount(this.SpecialEntities); i++)
             {
-                this.lstSpecialEntities.Items.Add(new string(CStringList.Value(this.SpecialEntities, i)));
+                this.lstSpecialEntities.Items.Add(new string(Module.CStringList_Get(this.SpecialEntities, i)));
             }
         }
 
@@ -69,6 +69,32 @@ namespace BSPViewer
         private void btnCancel_Click(object sender, EventArgs e)
         {
             base.DialogResult = DialogResult.Cancel;
+        }
+
+        /// <summary>
+        /// Writes MOD, user path, packages and special entities back into the locator and the
+        /// list; the packages are reopened to match the list.
+        /// </summary>
+        private unsafe void btnOK_Click(object sender, EventArgs e)
+        {
+            sbyte* buffer = stackalloc sbyte[260];
+            this.StringToCharPointer(this.txtMOD.Text, buffer, 260);
+            Module.CResourceLocator_SetMOD(this.ResourceLocator, buffer);
+            this.StringToCharPointer(this.txtUserPath.Text, buffer, 260);
+            Module.CResourceLocator_SetUserPath(this.ResourceLocator, buffer);
+            Module.CResourceLocator_ClearPackages(this.ResourceLocator);
+            for (int i = 0; i < this.lstPackages.Items.Count; i++)
+            {
+                this.StringToCharPointer(this.lstPackages.Items[i].ToString(), buffer, 260);
+                Module.CResourceLocator_AddPackage(this.ResourceLocator, buffer);
+            }
+            Module.CStringList_Clear(this.SpecialEntities);
+            for (int i = 0; i < this.lstSpecialEntities.Items.Count; i++)
+            {
+                this.StringToCharPointer(this.lstSpecialEntities.Items[i].ToString(), buffer, 260);
+                Module.CStringList_Add(this.SpecialEntities, buffer);
+            }
+            base.DialogResult = DialogResult.OK;
         }
 
         private void btnRemoveEntity_Click(object sender, EventArgs e)
@@ -405,7 +431,7 @@ namespace BSPViewer
             // bytes.
             IntPtr hglobal = Marshal.StringToHGlobalAnsi(sString);
             sbyte* chPtr = (sbyte*)hglobal.ToPointer();
-            CString.strncpy(cString, chPtr, (uint)iLength);
+            Module.strncpy(cString, chPtr, (uint)iLength);
             IntPtr ptr2 = new IntPtr((void*)chPtr);
             Marshal.FreeHGlobal(ptr2);
         }
