@@ -228,7 +228,7 @@ internal partial class Module
             *(int*)visLeaf = marked;
             *(int**)((byte*)visLeaf + 8) = indices;
         }
-        *(int*)(bsp + 68) = *(int*)(bsp + 272) > 0 ? *(int*)(*(byte**)(bsp + 144) + 48) : 0;
+        *(int*)(bsp + 68) = *(int*)(bsp + 272) > 0 ? *(int*)(*(byte**)(bsp + 144) + 52) : 0;
         *(byte**)(bsp + 168) = (byte*)malloc((uint)leafCount + 1u);
         *(byte**)(bsp + 192) = (byte*)malloc((uint)faceCount + 1u);
         CBSP_LoadEntities(self, data + *(int*)(data + 4), *(int*)(data + 8));

@@ -143,6 +143,12 @@ int wglUseFontBitmapsA(DC *dc, unsigned first, unsigned count, unsigned base)
     if (!dc || !dc->font)
         return 0;
     glXUseXFont(dc->font->fid, (int)first, (int)count, (int)base);
+    /* glXUseXFont leaves the blank space glyph without its advance, so it is remade. */
+    if (first <= ' ' && ' ' < first + count) {
+        glNewList(base + ' ' - first, GL_COMPILE);
+        glBitmap(0, 0, 0, 0, dc->font->max_bounds.width, 0, NULL);
+        glEndList();
+    }
     return 1;
 }
 
