@@ -18,7 +18,7 @@ namespace BSPViewer.Tests
 
         private class Face { public List<float[]> Points = new List<float[]>(); public int Texinfo; public int Plane; }
 
-        public static string Write(string folder, string entities = null, int version = 30)
+        public static string Write(string folder, string entities = null, int version = 30, string third = "{fence")
         {
             Directory.CreateDirectory(folder);
             var faces = new List<Face>();
@@ -58,7 +58,7 @@ namespace BSPViewer.Tests
             var lumps = new byte[15][];
             lumps[0] = Encoding.ASCII.GetBytes((entities ?? DefaultEntities) + "\0");
             lumps[1] = Planes();
-            lumps[2] = Textures();
+            lumps[2] = Textures(third);
             var vertices = new MemoryStream();
             var edges = new MemoryStream();
             var surfedges = new MemoryStream();
@@ -100,7 +100,7 @@ namespace BSPViewer.Tests
             // VIS rows of one byte: leaf 1 sees 1 and 2, leaf 2 all, leaf 3 sees 2 and 3.
             lumps[4] = new byte[] { 0x03, 0x07, 0x06 };
             var nodes = new MemoryStream();
-            Put(nodes, 0);
+            Put(nodes, 8);
             Put(nodes, (short)1, (short)-2, (short)-128, (short)-128, (short)-64, (short)128, (short)128, (short)64, (short)0, (short)0);
             Put(nodes, 7);
             Put(nodes, (short)-4, (short)-3, (short)0, (short)-128, (short)-64, (short)128, (short)128, (short)64, (short)0, (short)0);
@@ -201,7 +201,7 @@ namespace BSPViewer.Tests
             float[][] list =
             {
                 new[] { 0f, 0, 1, -64 }, new[] { 0f, 0, 1, 64 }, new[] { 0f, 1, 0, -128 }, new[] { 0f, 1, 0, 128 },
-                new[] { 1f, 0, 0, -128 }, new[] { 1f, 0, 0, 128 }, new[] { 1f, 0, 0, 32 }, new[] { 1f, 0, 0, 64 },
+                new[] { 1f, 0, 0, -128 }, new[] { 1f, 0, 0, 128 }, new[] { 1f, 0, 0, 32 }, new[] { 1f, 0, 0, 64 }, new[] { 1f, 0, 0, 0 },
             };
             foreach (float[] p in list)
             {
@@ -240,9 +240,9 @@ namespace BSPViewer.Tests
             return miptex.ToArray();
         }
 
-        private static byte[] Textures()
+        private static byte[] Textures(string third)
         {
-            byte[][] textures = { Miptex("brick", true, 200), Miptex("wadtex", false, 0), Miptex("{fence", true, 120) };
+            byte[][] textures = { Miptex("brick", true, 200), Miptex("wadtex", false, 0), Miptex(third, true, 120) };
             var lump = new MemoryStream();
             Put(lump, textures.Length);
             int offset = 4 + 4 * textures.Length;
