@@ -145,8 +145,9 @@ int wglUseFontBitmapsA(DC *dc, unsigned first, unsigned count, unsigned base)
     glXUseXFont(dc->font->fid, (int)first, (int)count, (int)base);
     /* glXUseXFont leaves the blank space glyph without its advance, so it is remade. */
     if (first <= ' ' && ' ' < first + count) {
+        static const GLubyte blank[4];
         glNewList(base + ' ' - first, GL_COMPILE);
-        glBitmap(0, 0, 0, 0, dc->font->max_bounds.width, 0, NULL);
+        glBitmap(1, 1, 0, 0, dc->font->max_bounds.width, 0, blank);
         glEndList();
     }
     return 1;
