@@ -764,7 +764,7 @@ internal partial class Module
             if (record[0] != 0u && record[1] <= nearest)
             {
                 nearest = record[1];
-                *(uint*)((byte*)self + 20) = record[2 + record[0] - 1];
+                *(uint*)((byte*)self + 20) = record[3 + record[0] - 1];
             }
             record += 3 + record[0];
         }

@@ -15,7 +15,8 @@ internal partial class Module
     /// and leaves drawn at 60 and 64, VIS leaf count at 68; pointers: texture manager 72, frustum
     /// 80, special entity list 88, vertices (7 floats: position, texture and lightmap coordinates)
     /// 96, faces 104, planes 112, nodes 120, leaves 128, visibility 136, models 144, VIS leaves
-    /// 152, textures (16 bytes: GL name, transparent, special, width, height) 160, visible leaf
+    /// 152, textures (32 bytes: GL name, transparent, special and sky bytes, width at 12, height at
+    /// 14, name at 16) 160, visible leaf
     /// bytes 168, texture info 176, lighting 184, marked faces 192, entity list at 216 (sentinel at 224, size at 232), WAD
     /// list 240, selected entity 248; counts: planes 256, nodes 260, leaves 264, faces 268, models
     /// 272, visibility bytes 276, lighting bytes 280, vertices 284; the camera's leaf at 288;
@@ -161,7 +162,7 @@ internal partial class Module
             CBSPFace_Construct((CBSP.CBSPFace*)face);
             float* texinfo = (float*)(*(byte**)(bsp + 176) + *(short*)(source + 10) * 40);
             int texture = *(int*)(texinfo + 8);
-            byte* textureRecord = *(byte**)(bsp + 160) + texture * 16;
+            byte* textureRecord = *(byte**)(bsp + 160) + texture * 32;
             float width = *(ushort*)(textureRecord + 12), height = *(ushort*)(textureRecord + 14);
             *(int*)face = next;
             *(int*)(face + 4) = *(short*)(source + 8);
@@ -248,8 +249,8 @@ internal partial class Module
         byte* lump = lpData + *(int*)(lpData + 20);
         int count = *(int*)(lpData + 24) >= 4 ? *(int*)lump : 0;
         *(int*)(bsp + 24) = count;
-        byte* records = (byte*)malloc((uint)(count * 16 + 16));
-        memset(records, 0, (uint)(count * 16 + 16));
+        byte* records = (byte*)malloc((uint)(count * 32 + 32));
+        memset(records, 0, (uint)(count * 32 + 32));
         *(byte**)(bsp + 160) = records;
         // The WAD list comes first, from worldspawn's "wad" key split on ';'.
         byte* entities = lpData + *(int*)(lpData + 4);
@@ -273,13 +274,14 @@ internal partial class Module
         for (int i = 0; i < count; i++)
         {
             int offset = *(int*)(lump + 4 + i * 4);
-            byte* record = records + i * 16;
+            byte* record = records + i * 32;
             if (offset < 0)
             {
                 continue;
             }
             byte* miptex = lump + offset;
             sbyte* textureName = (sbyte*)miptex;
+            strncpy((sbyte*)(record + 16), textureName, 15u);
             *(ushort*)(record + 12) = (ushort)*(uint*)(miptex + 16);
             *(ushort*)(record + 14) = (ushort)*(uint*)(miptex + 20);
             record[4] = (byte)(textureName[0] == '{' ? 1 : 0);
@@ -822,7 +824,7 @@ internal partial class Module
     private static unsafe void CBSP_RenderFace(CBSP* self, byte* lpFace, int iRenderMode, int iRenderAmount)
     {
         byte* bsp = (byte*)self;
-        uint texture = *(uint*)(*(byte**)(bsp + 160) + *(int*)(lpFace + 8) * 16);
+        uint texture = *(uint*)(*(byte**)(bsp + 160) + *(int*)(lpFace + 8) * 32);
         uint lightmap = *(uint*)(lpFace + 12);
         bool useTexture = CBSP_GetRenderTextures(self) && texture != 0u;
         bool useLightmap = CBSP_GetRenderLightmaps(self) && lightmap != 0u && lpFace[26] == 0;

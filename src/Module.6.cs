@@ -447,4 +447,149 @@ internal partial class Module
         *(int*)((byte*)self + 4) = 0;
         *(byte*)self = 0;
     }
+
+    /// <summary>
+    /// Writes the loaded map to a .3ds file with lib3ds: a mesh per model (a brush model moved to
+    /// its entity's origin) whose faces are fans of each face's vertices, with texture
+    /// coordinates; a material per texture, named after it; a light per light entity at its
+    /// origin in its _light colour. Offsets are those of lib3ds 1.3's structures in this 64-bit
+    /// build: a mesh's points at 152 and 160, texels at 184 and 192, faces at 200 and 208; a
+    /// 96-byte face has its material name at 8 and its points at 72; a material's name is at 16
+    /// and its first texture map's name at 208; a light's colour is at 84 and its position at 96.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    public static unsafe bool CBSP_Export(CBSP* self, sbyte* cFile)
+    {
+        byte* bsp = (byte*)self;
+        if (bsp[1] == 0)
+        {
+            return false;
+        }
+        _Lib3dsFile* file = lib3ds_file_new();
+        byte* textures = *(byte**)(bsp + 160);
+        byte* used = (byte*)malloc((uint)*(int*)(bsp + 24) + 1u);
+        memset(used, 0, (uint)*(int*)(bsp + 24) + 1u);
+        for (int i = 0; i < *(int*)(bsp + 268); i++)
+        {
+            used[*(int*)(*(byte**)(bsp + 104) + i * 48 + 8)] = 1;
+        }
+        for (int i = 0; i < *(int*)(bsp + 24); i++)
+        {
+            if (used[i] != 0)
+            {
+                byte* material = (byte*)lib3ds_material_new();
+                strncpy((sbyte*)(material + 16), (sbyte*)(textures + i * 32 + 16), 63u);
+                strncpy((sbyte*)(material + 208), (sbyte*)(textures + i * 32 + 16), 63u);
+                for (int k = 0; k < 3; k++)
+                {
+                    *(float*)(material + 96 + k * 4) = 1f;
+                }
+                lib3ds_file_insert_material(file, (_Lib3dsMaterial*)material);
+            }
+        }
+        free(used);
+        for (int model = 0; model < *(int*)(bsp + 272); model++)
+        {
+            float* origin = stackalloc float[3];
+            origin[0] = origin[1] = origin[2] = 0f;
+            if (model > 0 && !CBSP_FindModelOrigin(self, model, origin))
+            {
+                continue;
+            }
+            CBSP_ExportModel(self, file, model, origin);
+        }
+        int lights = 0;
+        std.entity_list_nod._Node* head = *(std.entity_list_nod._Node**)(bsp + 224);
+        for (std.entity_list_nod._Node* node = *EntityList_NextNode(head); node != head; node = *EntityList_NextNode(node))
+        {
+            CBSP.CBSPEntity* entity = *EntityList_NodeValue(node);
+            if (!CBSP_GetKey(entity, "classname", "").StartsWith("light"))
+            {
+                continue;
+            }
+            IntPtr name = Marshal.StringToHGlobalAnsi("light" + lights++);
+            byte* light = (byte*)lib3ds_light_new((sbyte*)name);
+            Marshal.FreeHGlobal(name);
+            float* color = stackalloc float[4];
+            CBSP_ParseFloats(CBSP_GetKey(entity, "_light", "255 255 255"), color, 3);
+            for (int k = 0; k < 3; k++)
+            {
+                *(float*)(light + 84 + k * 4) = color[k] / 255f;
+                *(float*)(light + 96 + k * 4) = ((float*)((byte*)entity + 4))[k];
+            }
+            lib3ds_file_insert_light(file, (_Lib3dsLight*)light);
+        }
+        bool saved = lib3ds_file_save(file, cFile) != 0;
+        lib3ds_file_free(file);
+        CBSP_Log(self, (saved ? "Exported the map to " : "Error exporting the map to ") + new string(cFile) + ".", !saved);
+        return saved;
+    }
+
+    /// <summary>Finds the origin of the first brush entity that uses the model.</summary>
+    private static unsafe bool CBSP_FindModelOrigin(CBSP* self, int iModel, float* lpOrigin)
+    {
+        std.entity_list_nod._Node* head = *(std.entity_list_nod._Node**)((byte*)self + 224);
+        for (std.entity_list_nod._Node* node = *EntityList_NextNode(head); node != head; node = *EntityList_NextNode(node))
+        {
+            byte* entity = (byte*)*EntityList_NodeValue(node);
+            if (entity[28] != 0 && *(int*)(entity + 32) == iModel)
+            {
+                memmove(lpOrigin, entity + 4, 12u);
+                return true;
+            }
+        }
+        return false;
+    }
+
+    private static unsafe void CBSP_ExportModel(CBSP* self, _Lib3dsFile* File, int iModel, float* lpOrigin)
+    {
+        byte* bsp = (byte*)self;
+        byte* model = *(byte**)(bsp + 144) + iModel * 64;
+        int first = *(int*)(model + 56), count = Math.Min(*(int*)(model + 60), *(int*)(bsp + 268) - first);
+        int points = 0, triangles = 0;
+        for (int i = first; i < first + count; i++)
+        {
+            int vertices = *(int*)(*(byte**)(bsp + 104) + i * 48 + 4);
+            points += vertices;
+            triangles += Math.Max(0, vertices - 2);
+        }
+        if (triangles == 0)
+        {
+            return;
+        }
+        IntPtr name = Marshal.StringToHGlobalAnsi("model" + iModel);
+        byte* mesh = (byte*)lib3ds_mesh_new((sbyte*)name);
+        Marshal.FreeHGlobal(name);
+        lib3ds_mesh_new_point_list((_Lib3dsMesh*)mesh, (uint)points);
+        lib3ds_mesh_new_texel_list((_Lib3dsMesh*)mesh, (uint)points);
+        lib3ds_mesh_new_face_list((_Lib3dsMesh*)mesh, (uint)triangles);
+        float* pointList = *(float**)(mesh + 160);
+        float* texelList = *(float**)(mesh + 192);
+        byte* faceList = *(byte**)(mesh + 208);
+        int point = 0, triangle = 0;
+        for (int i = first; i < first + count; i++)
+        {
+            byte* face = *(byte**)(bsp + 104) + i * 48;
+            float* vertices = *(float**)(bsp + 96) + *(int*)face * 7;
+            for (int j = 0; j < *(int*)(face + 4); j++)
+            {
+                for (int k = 0; k < 3; k++)
+                {
+                    pointList[(point + j) * 3 + k] = vertices[j * 7 + k] + lpOrigin[k];
+                }
+                texelList[(point + j) * 2] = vertices[j * 7 + 3];
+                texelList[(point + j) * 2 + 1] = -vertices[j * 7 + 4];
+            }
+            for (int j = 2; j < *(int*)(face + 4); j++, triangle++)
+            {
+                byte* target = faceList + triangle * 96;
+                strncpy((sbyte*)(target + 8), (sbyte*)(*(byte**)(bsp + 160) + *(int*)(face + 8) * 32 + 16), 63u);
+                *(ushort*)(target + 72) = (ushort)point;
+                *(ushort*)(target + 74) = (ushort)(point + j - 1);
+                *(ushort*)(target + 76) = (ushort)(point + j);
+            }
+            point += *(int*)(face + 4);
+        }
+        lib3ds_file_insert_mesh(File, (_Lib3dsMesh*)mesh);
+    }
 }

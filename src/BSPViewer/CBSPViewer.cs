@@ -33,6 +33,8 @@ namespace BSPViewer
             ToolStripMenuItem file = new ToolStripMenuItem("&File");
             file.DropDownItems.Add("&Open...", null, (s, e) => this.OpenMap());
             file.DropDownItems.Add("&Close", null, (s, e) => this.CloseMap());
+            ToolStripItem export = file.DropDownItems.Add("&Export...", null, (s, e) => this.ExportMap());
+            file.DropDownOpening += (s, e) => export.Enabled = Module.CBSPEngine_IsMapLoaded(this.Engine);
             file.DropDownItems.Add("&Options...", null, (s, e) => this.ShowOptions());
             file.DropDownItems.Add(new ToolStripSeparator());
             file.DropDownItems.Add("E&xit", null, (s, e) => this.Close());
@@ -108,6 +110,24 @@ namespace BSPViewer
         {
             Module.CBSPEngine_UnloadMap(this.Engine);
             this.Text = "BSPViewer";
+        }
+
+        private void ExportMap()
+        {
+            using (SaveFileDialog dialog = new SaveFileDialog())
+            {
+                dialog.Filter = "3D Studio Files (*.3ds)|*.3ds";
+                if (dialog.ShowDialog(this) == DialogResult.OK)
+                {
+                    IntPtr file = Marshal.StringToHGlobalAnsi(dialog.FileName);
+                    bool saved = Module.CBSP_Export(Module.CBSPEngine_GetBSP(this.Engine), (sbyte*)file);
+                    Marshal.FreeHGlobal(file);
+                    if (!saved)
+                    {
+                        MessageBox.Show(this, "The map could not be exported to " + dialog.FileName + ".", "BSPViewer", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    }
+                }
+            }
         }
 
         private void ShowOptions()

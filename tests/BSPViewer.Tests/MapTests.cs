@@ -55,7 +55,7 @@ namespace BSPViewer.Tests
                 byte* textures = *(byte**)engine.Bytes(160);
                 for (int i = 0; i < 3; i++)
                 {
-                    Assert.NotEqual(0u, *(uint*)(textures + i * 16));
+                    Assert.NotEqual(0u, *(uint*)(textures + i * 32));
                 }
                 Assert.Equal(3u, Module.CTextureManager_GetTextureCount(*(CTextureManager**)((byte*)engine.Self + 128)));
                 Assert.NotEqual(0u, *(uint*)(*(byte**)engine.Bytes(104) + 12));
@@ -84,7 +84,7 @@ namespace BSPViewer.Tests
                 File.Delete(Path.Combine(engine.Folder, "test.wad"));
                 Assert.True(engine.Load());
                 Assert.Contains("Texture wadtex not found.", engine.Log);
-                Assert.Equal(0u, *(uint*)(*(byte**)engine.Bytes(160) + 16));
+                Assert.Equal(0u, *(uint*)(*(byte**)engine.Bytes(160) + 32));
             }
         }
 
