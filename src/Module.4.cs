@@ -363,8 +363,10 @@ internal partial class Module
     {
         memset(self, 0, 96u);
         *(CLog**)self = Log;
-        *(sbyte**)((byte*)self + 8) = CopyString((sbyte*)Marshal.StringToHGlobalAnsi("valve"));
-        *(sbyte**)((byte*)self + 16) = CopyString((sbyte*)Marshal.StringToHGlobalAnsi(""));
+        IntPtr mod = Marshal.StringToHGlobalAnsi("valve");
+        *(sbyte**)((byte*)self + 8) = CopyString((sbyte*)mod);
+        *(sbyte**)((byte*)self + 16) = CopyString((sbyte*)mod + 5);
+        Marshal.FreeHGlobal(mod);
         CResourceLocator_SetFileMapping(self, true);
         CResourceLocator_UpdatePaths(self);
         return self;
@@ -539,7 +541,11 @@ internal partial class Module
     /// <summary>Reads a whole file into memory freed with free; null when it can't be opened.</summary>
     public static unsafe byte* ReadFile(sbyte* cPath, uint* uiSize)
     {
-        _iobuf* file = fopen(cPath, (sbyte*)Marshal.StringToHGlobalAnsi("rb"));
+        sbyte* mode = stackalloc sbyte[3];
+        mode[0] = (sbyte)'r';
+        mode[1] = (sbyte)'b';
+        mode[2] = 0;
+        _iobuf* file = fopen(cPath, mode);
         if (file == null)
         {
             return null;

@@ -739,7 +739,7 @@ internal partial class Module
         }
         if (CBSP_GetRenderEntities(self))
         {
-            CBSP_RenderEntities(self, Position, transparent, &transparentCount);
+            CBSP_RenderEntities(self);
         }
         if (transparentCount > 0)
         {
@@ -768,7 +768,7 @@ internal partial class Module
         bool transparent = CBSP_GetEnableTransparent(self) && face[24] == 0;
         if (!transparent)
         {
-            CBSP_RenderFace(self, face, 0, 255);
+            CBSP_RenderFace(self, face, 0, 255, null);
             return;
         }
         CVector3 offset;
@@ -793,7 +793,7 @@ internal partial class Module
         for (int i = 0; i < iCount; i++)
         {
             byte* face = *(byte**)((byte*)self + 104) + *(int*)(lpTransparent + i * 2 + 1) * 48;
-            CBSP_RenderFace(self, face, 0, 255);
+            CBSP_RenderFace(self, face, 0, 255, null);
         }
         glDepthMask(1);
         glDisable(GL_ALPHA_TEST);
@@ -819,15 +819,17 @@ internal partial class Module
     /// <summary>
     /// Textures and lightmaps both on: the texture on unit 0 modulated by the lightmap on unit 1;
     /// either alone on unit 0; neither: the face's own colour. Render mode 0 (normal) is opaque,
-    /// any other draws with the entity's render amount as alpha.
+    /// any other draws with the entity's render amount as alpha; mode 1 (colour) draws the face in
+    /// the entity's render colour alone.
     /// </summary>
-    private static unsafe void CBSP_RenderFace(CBSP* self, byte* lpFace, int iRenderMode, int iRenderAmount)
+    private static unsafe void CBSP_RenderFace(CBSP* self, byte* lpFace, int iRenderMode, int iRenderAmount, byte* lpColor)
     {
         byte* bsp = (byte*)self;
         uint texture = *(uint*)(*(byte**)(bsp + 160) + *(int*)(lpFace + 8) * 32);
         uint lightmap = *(uint*)(lpFace + 12);
-        bool useTexture = CBSP_GetRenderTextures(self) && texture != 0u;
-        bool useLightmap = CBSP_GetRenderLightmaps(self) && lightmap != 0u && lpFace[26] == 0;
+        bool colored = iRenderMode == 1 && lpColor != null;
+        bool useTexture = CBSP_GetRenderTextures(self) && texture != 0u && !colored;
+        bool useLightmap = CBSP_GetRenderLightmaps(self) && lightmap != 0u && lpFace[26] == 0 && !colored;
         byte alpha = (byte)(iRenderMode == 0 ? 255 : iRenderAmount);
         if (useTexture || useLightmap)
         {
@@ -846,7 +848,8 @@ internal partial class Module
         }
         else
         {
-            glColor4ub(lpFace[40], lpFace[41], lpFace[42], alpha);
+            byte* color = colored ? lpColor : lpFace + 40;
+            glColor4ub(color[0], color[1], color[2], alpha);
         }
         float* vertices = *(float**)(bsp + 96) + *(int*)lpFace * 7;
         glBegin(GL_POLYGON);
@@ -865,10 +868,11 @@ internal partial class Module
     }
 
     /// <summary>
-    /// Brush entities draw their model's faces moved to their origin; special entities (their
-    /// class in the special entity list) are boxes in their colour; the selected one is outlined.
+    /// Brush entities draw their model's faces moved to their origin, unless frustum culling
+    /// finds the moved model box outside; special entities (their class in the special entity
+    /// list) are boxes in their colour; the selected one is outlined.
     /// </summary>
-    private static unsafe void CBSP_RenderEntities(CBSP* self, CVector3* Position, float* lpTransparent, int* iCount)
+    private static unsafe void CBSP_RenderEntities(CBSP* self)
     {
         byte* bsp = (byte*)self;
         std.entity_list_nod._Node* head = *(std.entity_list_nod._Node**)(bsp + 224);
@@ -879,6 +883,15 @@ internal partial class Module
             if (entity[28] != 0)
             {
                 byte* model = *(byte**)(bsp + 144) + *(int*)(entity + 32) * 64;
+                float* box = stackalloc float[6];
+                for (int k = 0; k < 6; k++)
+                {
+                    box[k] = ((float*)model)[k] + ((float*)(entity + 4))[k % 3];
+                }
+                if (CBSP_GetCullFrustum(self) && !CFrustum_ContainsBox(*(CFrustum**)(bsp + 80), (CBoundingBox*)box))
+                {
+                    continue;
+                }
                 glPushMatrix();
                 glTranslatef(*(float*)(entity + 4), *(float*)(entity + 8), *(float*)(entity + 12));
                 bool blend = CBSP_GetEnableTransparent(self) && *(int*)(entity + 48) != 0;
@@ -892,7 +905,7 @@ internal partial class Module
                     byte* face = *(byte**)(bsp + 104) + i * 48;
                     if (face[25] == 0 || CBSP_GetRenderSpecial(self))
                     {
-                        CBSP_RenderFace(self, face, blend ? *(int*)(entity + 48) : 0, Math.Min(255, Math.Max(0, *(int*)(entity + 52))));
+                        CBSP_RenderFace(self, face, blend ? *(int*)(entity + 48) : 0, Math.Min(255, Math.Max(0, *(int*)(entity + 52))), entity + 36);
                     }
                 }
                 glDisable(GL_BLEND);

@@ -161,7 +161,9 @@ internal partial class Module
             return false;
         }
         CEngine_MakeCurrent((CEngine*)self);
-        CText_Create(*(CText**)((byte*)self + 184), (sbyte*)Marshal.StringToHGlobalAnsi("Courier New"), 8, 13);
+        IntPtr font = Marshal.StringToHGlobalAnsi("Courier New");
+        CText_Create(*(CText**)((byte*)self + 184), (sbyte*)font, 8, 13);
+        Marshal.FreeHGlobal(font);
         CEngine_ReleaseCurrent((CEngine*)self);
         return true;
     }

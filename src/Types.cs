@@ -89,19 +89,18 @@ namespace BSPViewer.Engine
         /// <summary>72 bytes: GL name at 0, width at 4, height at 6, name at 8 (64 chars).</summary>
         [StructLayout(LayoutKind.Sequential, Size = 72)] public struct TextureInfo { }
     }
-    /// <summary>The layout is given in Module.4.cs, beside CBSP_Construct.</summary>
-    [StructLayout(LayoutKind.Sequential, Size = 384)]
+    /// <summary>312 bytes; the offsets are given in Module.5.cs, beside CBSP_Construct.</summary>
+    [StructLayout(LayoutKind.Sequential, Size = 312)]
     public struct CBSP
     {
         /// <summary>32 bytes: key pointer at 0, value pointer at 8, previous at 16, next at 24.</summary>
         [StructLayout(LayoutKind.Sequential, Size = 32)] public struct CBSPEntityPair { }
         /// <summary>
-        /// 56 bytes: index at 0, origin at 4, box minimum at 16 (box maximum at 44 is not used),
-        /// brush byte at 28, model index at 32, colour at 36, first pair pointer at 40, render
-        /// mode at 48, render amount at 52.
+        /// 56 bytes: index at 0, origin at 4, angles at 16, brush model byte at 28, model index
+        /// at 32, colour at 36, first pair pointer at 40, render mode at 48, render amount at 52.
         /// </summary>
         [StructLayout(LayoutKind.Sequential, Size = 56)] public struct CBSPEntity { }
-        /// <summary>48 bytes: see CBSPFace_Construct and CBSP_Load.</summary>
+        /// <summary>48 bytes; the offsets are given beside CBSP_Construct.</summary>
         [StructLayout(LayoutKind.Sequential, Size = 48)] public struct CBSPFace { }
         /// <summary>16 bytes: face count at 0, face index array pointer at 8.</summary>
         [StructLayout(LayoutKind.Sequential, Size = 16)] public struct CBSPVISLeaf { }
@@ -198,14 +197,17 @@ namespace std
     [StructLayout(LayoutKind.Sequential, Size = 32)] public struct profile_info_vector_val { }
 }
 
-// HLLib's classes, handled only through pointers that the library gives out.
-[StructLayout(LayoutKind.Sequential, Size = 8)] public struct CPackage { }
-[StructLayout(LayoutKind.Sequential, Size = 8)] public struct CMappedPackage { }
-[StructLayout(LayoutKind.Sequential, Size = 8)] public struct CWADFile { }
-[StructLayout(LayoutKind.Sequential, Size = 8)] public struct CDirectoryItem { }
-[StructLayout(LayoutKind.Sequential, Size = 8)] public struct CDirectoryFolder { }
-[StructLayout(LayoutKind.Sequential, Size = 8)] public struct CDirectoryFile { }
-[StructLayout(LayoutKind.Sequential, Size = 8)] public struct CError { }
+// HLLib's classes (the layouts of stubs/HLLib). A package is 256 bytes: contents pointer at 0,
+// type at 8, last error at 16 (a CError holding its message); the resource locator keeps its own
+// 264-byte copy with the path it was opened from at 256. A directory item has its name pointer at
+// 0, a folder byte at 8, a file's size at 12 and its data pointer at 16.
+[StructLayout(LayoutKind.Sequential, Size = 256)] public struct CPackage { }
+[StructLayout(LayoutKind.Sequential, Size = 256)] public struct CMappedPackage { }
+[StructLayout(LayoutKind.Sequential, Size = 256)] public struct CWADFile { }
+[StructLayout(LayoutKind.Sequential, Size = 40)] public struct CDirectoryItem { }
+[StructLayout(LayoutKind.Sequential, Size = 40)] public struct CDirectoryFolder { }
+[StructLayout(LayoutKind.Sequential, Size = 40)] public struct CDirectoryFile { }
+[StructLayout(LayoutKind.Sequential, Size = 240)] public struct CError { }
 /// <summary>8 bytes: the package the utility searches.</summary>
 [StructLayout(LayoutKind.Sequential, Size = 8)] public struct CPackageUtility { }
 // lib3ds's structures, allocated by lib3ds itself.

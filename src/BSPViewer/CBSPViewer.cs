@@ -174,7 +174,7 @@ namespace BSPViewer
             this.iCursorY = ((int*)&point)[1];
         }
 
-        private static bool KeyDown(int iKey)
+        private static bool IsKeyDown(int iKey)
         {
             return Module.GetKeyState(iKey) < 0;
         }
@@ -189,14 +189,14 @@ namespace BSPViewer
             float time = Math.Min(Module.CPerformanceCounter_GetFrameTime(*(BSPViewer.Utils.CPerformanceCounter**)((byte*)this.Engine + 168)), 0.1f);
             if (Form.ActiveForm == this)
             {
-                float walk = (KeyDown('W') || KeyDown(0x26) ? 1f : 0f) - (KeyDown('S') || KeyDown(0x28) ? 1f : 0f);
-                float strafe = (KeyDown('D') || KeyDown(0x27) ? 1f : 0f) - (KeyDown('A') || KeyDown(0x25) ? 1f : 0f);
+                float walk = (IsKeyDown('W') || IsKeyDown(0x26) ? 1f : 0f) - (IsKeyDown('S') || IsKeyDown(0x28) ? 1f : 0f);
+                float strafe = (IsKeyDown('D') || IsKeyDown(0x27) ? 1f : 0f) - (IsKeyDown('A') || IsKeyDown(0x25) ? 1f : 0f);
                 if (walk != 0f || strafe != 0f)
                 {
                     Module.CFreeLookCamera_Move(camera, walk * 200f, strafe * 200f, time);
                 }
             }
-            if (this.bLooking && (KeyDown(1) || KeyDown(2)))
+            if (this.bLooking && (IsKeyDown(1) || IsKeyDown(2)))
             {
                 int x = this.iCursorX, y = this.iCursorY;
                 this.ReadCursor();

@@ -26,18 +26,18 @@ namespace BSPViewer.Tests
                 Module.CBSP_SetCullVIS(engine.BSP, false);
                 Assert.Equal(new[] { 21, 3 }, Counts(engine));
                 engine.Place(-96, 0, 0, (float)Math.PI);
-                Assert.Equal(new[] { 11, 1 }, Counts(engine));
+                Assert.Equal(new[] { 5, 1 }, Counts(engine));
                 Module.CBSP_SetCullFrustum(engine.BSP, false);
                 Assert.Equal(new[] { 21, 3 }, Counts(engine));
                 Module.CBSP_SetCullFrustum(engine.BSP, true);
                 Module.CBSP_SetCullVIS(engine.BSP, true);
-                Assert.Equal(new[] { 11, 1 }, Counts(engine));
+                Assert.Equal(new[] { 5, 1 }, Counts(engine));
                 Module.CBSPEngine_SetFreezeScene(engine.Self, true);
                 engine.Place(100, 0, 0, (float)Math.PI);
-                Assert.Equal(new[] { 11, 1 }, Counts(engine));
+                Assert.Equal(new[] { 5, 1 }, Counts(engine));
                 Assert.Equal(1, engine.Int(288));
                 Module.CBSPEngine_SetFreezeScene(engine.Self, false);
-                Assert.Equal(new[] { 16, 2 }, Counts(engine));
+                Assert.Equal(new[] { 10, 2 }, Counts(engine));
                 Assert.Equal(3, engine.Int(288));
             }
         }
