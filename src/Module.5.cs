@@ -478,21 +478,9 @@ internal partial class Module
                 {
                     break;
                 }
-                CBSP.CBSPEntityPair* pair = CBSPEntityPair_Construct((CBSP.CBSPEntityPair*)@new(32u));
                 *keyEnd = 0;
                 *valueEnd = 0;
-                *(sbyte**)pair = CopyString(key + 1);
-                *(sbyte**)((byte*)pair + 8) = CopyString(value + 1);
-                CBSPEntityPair_SetPrevious(pair, last);
-                if (last == null)
-                {
-                    *(CBSP.CBSPEntityPair**)((byte*)entity + 40) = pair;
-                }
-                else
-                {
-                    CBSPEntityPair_SetNext(last, pair);
-                }
-                last = pair;
+                last = CBSPEntity_AppendPair(entity, last, key + 1, value + 1);
                 position = valueEnd + 1;
             }
             EntityList_PushBack((std.entity_list*)((byte*)self + 216), entity);
@@ -580,22 +568,28 @@ internal partial class Module
             CBSP.CBSPEntityPair* last = null;
             for (CBSP.CBSPEntityPair* pair = CBSPEntity_GetHead(BSPEntity); pair != null; pair = CBSPEntityPair_GetNext(pair))
             {
-                CBSP.CBSPEntityPair* copy = CBSPEntityPair_Construct((CBSP.CBSPEntityPair*)@new(32u));
-                *(sbyte**)copy = CopyString(CBSPEntityPair_GetKey(pair));
-                *(sbyte**)((byte*)copy + 8) = CopyString(CBSPEntityPair_GetValue(pair));
-                CBSPEntityPair_SetPrevious(copy, last);
-                if (last == null)
-                {
-                    *(CBSP.CBSPEntityPair**)((byte*)entity + 40) = copy;
-                }
-                else
-                {
-                    CBSPEntityPair_SetNext(last, copy);
-                }
-                last = copy;
+                last = CBSPEntity_AppendPair(entity, last, CBSPEntityPair_GetKey(pair), CBSPEntityPair_GetValue(pair));
             }
             return;
         }
+    }
+
+    /// <summary>Links a pair of copies of cKey and cValue after Last (or first); returns it.</summary>
+    public static unsafe CBSP.CBSPEntityPair* CBSPEntity_AppendPair(CBSP.CBSPEntity* self, CBSP.CBSPEntityPair* Last, sbyte* cKey, sbyte* cValue)
+    {
+        CBSP.CBSPEntityPair* pair = CBSPEntityPair_Construct((CBSP.CBSPEntityPair*)@new(32u));
+        *(sbyte**)pair = CopyString(cKey);
+        *(sbyte**)((byte*)pair + 8) = CopyString(cValue);
+        CBSPEntityPair_SetPrevious(pair, Last);
+        if (Last == null)
+        {
+            *(CBSP.CBSPEntityPair**)((byte*)self + 40) = pair;
+        }
+        else
+        {
+            CBSPEntityPair_SetNext(Last, pair);
+        }
+        return pair;
     }
 
     public static unsafe std.entity_list.iterator* CBSP_GetEntitiesBegin(CBSP* self, std.entity_list.iterator* result)

@@ -306,23 +306,11 @@ namespace BSPViewer
                 {
                     continue;
                 }
-                CBSP.CBSPEntityPair* pair = Module.CBSPEntityPair_Construct((CBSP.CBSPEntityPair*)Module.@new(32u));
                 IntPtr key = Marshal.StringToHGlobalAnsi(row.Cells[0].Value.ToString());
                 IntPtr value = Marshal.StringToHGlobalAnsi(row.Cells[1].Value == null ? "" : row.Cells[1].Value.ToString());
-                *(sbyte**)pair = Module.CopyString((sbyte*)key);
-                *(sbyte**)((byte*)pair + 8) = Module.CopyString((sbyte*)value);
+                last = Module.CBSPEntity_AppendPair(entity, last, (sbyte*)key, (sbyte*)value);
                 Marshal.FreeHGlobal(key);
                 Marshal.FreeHGlobal(value);
-                Module.CBSPEntityPair_SetPrevious(pair, last);
-                if (last == null)
-                {
-                    *(CBSP.CBSPEntityPair**)((byte*)entity + 40) = pair;
-                }
-                else
-                {
-                    Module.CBSPEntityPair_SetNext(last, pair);
-                }
-                last = pair;
             }
             Module.CBSP_ApplyEntity(BSP, entity);
             Module.CBSPEntity_ScalarDelete(entity, 1u);

@@ -33,19 +33,7 @@ namespace BSPViewer.Tests
             CBSP.CBSPEntityPair* last = null;
             for (int i = 0; i < pairs.Length; i += 2)
             {
-                CBSP.CBSPEntityPair* pair = Module.CBSPEntityPair_Construct((CBSP.CBSPEntityPair*)Module.@new(32u));
-                *(sbyte**)pair = Module.CopyString((sbyte*)Marshal.StringToHGlobalAnsi(pairs[i]));
-                *(sbyte**)((byte*)pair + 8) = Module.CopyString((sbyte*)Marshal.StringToHGlobalAnsi(pairs[i + 1]));
-                Module.CBSPEntityPair_SetPrevious(pair, last);
-                if (last == null)
-                {
-                    *(CBSP.CBSPEntityPair**)((byte*)entity + 40) = pair;
-                }
-                else
-                {
-                    Module.CBSPEntityPair_SetNext(last, pair);
-                }
-                last = pair;
+                last = Module.CBSPEntity_AppendPair(entity, last, (sbyte*)Marshal.StringToHGlobalAnsi(pairs[i]), (sbyte*)Marshal.StringToHGlobalAnsi(pairs[i + 1]));
             }
             return entity;
         }
