@@ -15,7 +15,7 @@ namespace BSPViewer.Tests
 {
     /// <summary>
     /// A CBSPEngine made and initialised as the main window does, on a 320 by 240 panel under
-    /// the test's X display, with a fresh test map in its own folder.
+    /// the test's X display, with a fresh test map in its own folder and the user path below it.
     /// </summary>
     public unsafe class Engine : IDisposable
     {
@@ -39,6 +39,9 @@ namespace BSPViewer.Tests
             this.Self = Module.CBSPEngine_Construct((CBSPEngine*)Module.@new(232u));
             Assert.True(Module.CBSPEngine_Initialize(this.Self, (HWND__*)View.Handle));
             Module.CEngine_Resize((CEngine*)this.Self, 320, 240);
+            IntPtr user = Marshal.StringToHGlobalAnsi(Path.Combine(this.Folder, "game"));
+            Module.CResourceLocator_SetUserPath(Module.CBSPEngine_GetResourceLocator(this.Self), (sbyte*)user);
+            Marshal.FreeHGlobal(user);
         }
 
         public CBSP* BSP { get { return Module.CBSPEngine_GetBSP(this.Self); } }
