@@ -143,6 +143,7 @@ internal partial class Module
         byte* edges = data + *(int*)(data + 100);
         int* surfedges = (int*)(data + *(int*)(data + 108));
         CBSP_LoadTextures(self, data, name);
+        CBSP_Log(self, "Loaded " + *(int*)(bsp + 24) + " textures (" + CStringList_GetCount(CBSP_GetWADList(self)) + " WADs listed).", false);
         // Each face's polygon from its surfedges, with texture and lightmap coordinates.
         int vertexTotal = 0;
         for (int i = 0; i < faceCount; i++)
@@ -211,6 +212,7 @@ internal partial class Module
             next += *(int*)(face + 4);
         }
         CBSP_LoadLightmaps(self);
+        CBSP_Log(self, "Loaded the faces and their lightmaps (gamma " + CBSP_GetGammaCorrection(self).ToString(System.Globalization.CultureInfo.InvariantCulture) + ").", false);
         // The VIS leaves hold each leaf's faces from the mark surfaces.
         ushort* marks = (ushort*)(data + *(int*)(data + 92));
         int leafCount = *(int*)(bsp + 264);
@@ -232,7 +234,9 @@ internal partial class Module
         *(int*)(bsp + 68) = *(int*)(bsp + 272) > 0 ? *(int*)(*(byte**)(bsp + 144) + 52) : 0;
         *(byte**)(bsp + 168) = (byte*)malloc((uint)leafCount + 1u);
         *(byte**)(bsp + 192) = (byte*)malloc((uint)faceCount + 1u);
+        CBSP_Log(self, "Loaded " + leafCount + " leaves and " + *(int*)(bsp + 276) + " bytes of VIS data.", false);
         CBSP_LoadEntities(self, data + *(int*)(data + 4), *(int*)(data + 8));
+        CBSP_Log(self, "Loaded " + *(int*)(bsp + 232) + " entities.", false);
         free(data);
         bsp[1] = 1;
         CBSP_Log(self, "Loaded " + name + ": " + faceCount + " faces, " + leafCount + " leaves, " + *(int*)(bsp + 272) + " models.", false);
