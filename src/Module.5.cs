@@ -15,14 +15,14 @@ internal partial class Module
     /// and leaves drawn at 60 and 64, VIS leaf count at 68; pointers: texture manager 72, frustum
     /// 80, special entity list 88, vertices (7 floats: position, texture and lightmap coordinates)
     /// 96, faces 104, planes 112, nodes 120, leaves 128, visibility 136, models 144, VIS leaves
-    /// 152, textures (32 bytes: GL name, transparent, special and sky bytes, width at 12, height at
-    /// 14, name at 16) 160, visible leaf
-    /// bytes 168, texture info 176, lighting 184, marked faces 192, entity list at 216 (sentinel at 224, size at 232), WAD
-    /// list 240, selected entity 248; counts: planes 256, nodes 260, leaves 264, faces 268, models
-    /// 272, visibility bytes 276, lighting bytes 280, vertices 284; the camera's leaf at 288;
-    /// mouse picker at 296.
-    /// CBSPFace, 48 bytes: first vertex 0, vertex count 4, texture 8, lightmap GL name 12, marked
-    /// frame 16, lightmap width and height 20 and 22 (shorts), opaque byte 24, special 25, sky 26,
+    /// 152, textures 160 (32 bytes each: GL name, transparent, special and sky bytes at 4 to 6,
+    /// width at 12, height at 14, name at 16), visible leaf bytes 168, texture info 176, lighting
+    /// 184, marked face bytes 192; the entity list at 216 (sentinel at 224, size at 232), WAD list
+    /// 240, selected entity 248; counts: planes 256, nodes 260, leaves 264, faces 268, models 272,
+    /// visibility bytes 276, lighting bytes 280, vertices 284; the camera's leaf at 288; mouse
+    /// picker at 296.
+    /// CBSPFace, 48 bytes: first vertex 0, vertex count 4, texture 8, lightmap GL name 12, 16 left
+    /// at -1, lightmap width and height 20 and 22 (shorts), opaque byte 24, special 25, sky 26,
     /// centre 28, colour 40, lighting offset 44.
     /// </summary>
     [SpecialName]

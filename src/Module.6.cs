@@ -109,7 +109,7 @@ internal partial class Module
         CPerformanceCounter* counter = CPerformanceCounter_Construct((CPerformanceCounter*)@new(40u));
         CPerformanceCounter_Reset(counter);
         *(CPerformanceCounter**)(engine + 168) = counter;
-        *(CProfiler**)(engine + 160) = CProfiler_Construct((CProfiler*)@new(48u), counter);
+        *(CProfiler**)(engine + 160) = CProfiler_Construct((CProfiler*)@new(40u), counter);
         CStringList* special = CStringList_Construct((CStringList*)@new(32u));
         foreach (string name in DefaultSpecialEntities)
         {

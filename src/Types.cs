@@ -36,10 +36,10 @@ namespace BSPViewer.Utils
     /// <summary>16 bytes: string pointer at 0, colour at 8.</summary>
     [StructLayout(LayoutKind.Sequential, Size = 16)] public struct CLogObject { }
     /// <summary>
-    /// 48 bytes: performance counter pointer at 0, vector of 144-byte CProfileInfo records at 8
-    /// (begin at 16, end at 24, capacity at 32), frame time scale at 40.
+    /// 40 bytes: performance counter pointer at 0, vector of 144-byte CProfileInfo records at 8
+    /// (begin at 16, end at 24, capacity at 32).
     /// </summary>
-    [StructLayout(LayoutKind.Sequential, Size = 48)]
+    [StructLayout(LayoutKind.Sequential, Size = 40)]
     public struct CProfiler
     {
         /// <summary>144 bytes: time float at 0, start counter long at 8, name at 16 (128 chars).</summary>
