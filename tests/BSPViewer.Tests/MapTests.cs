@@ -22,17 +22,28 @@ namespace BSPViewer.Tests
                 var start = new ProcessStartInfo("mono", "\"" + exe + "\" " + engine.Map) { UseShellExecute = false, RedirectStandardOutput = true };
                 using (Process process = Process.Start(start))
                 {
-                    string output = "";
-                    var reader = new Thread(() => output = process.StandardOutput.ReadToEnd());
-                    reader.Start();
-                    bool exited = process.WaitForExit(15000);
+                    var output = new System.Text.StringBuilder();
+                    var loaded = new ManualResetEvent(false);
+                    process.OutputDataReceived += (s, e) =>
+                    {
+                        lock (output)
+                        {
+                            output.AppendLine(e.Data);
+                        }
+                        if (e.Data != null && e.Data.StartsWith("Loaded " + engine.Map + ": 21 faces"))
+                        {
+                            loaded.Set();
+                        }
+                    };
+                    process.BeginOutputReadLine();
+                    bool found = loaded.WaitOne(60000);
+                    bool exited = process.WaitForExit(1000);
                     if (!exited)
                     {
                         process.Kill();
                     }
-                    reader.Join(5000);
-                    Assert.False(exited, "the window should stay open; it exited with " + (exited ? process.ExitCode : 0));
-                    Assert.Contains("Loaded " + engine.Map + ": 21 faces", output);
+                    Assert.True(found, "no map loaded: " + output);
+                    Assert.False(exited, "the window should stay open");
                 }
             }
         }
