@@ -414,7 +414,7 @@ internal partial class Module
 
     /// <summary>
     /// Allocates exactly the requested capacity. A capacity of 0 leaves all three pointers null and
-    /// returns false. The limit of 1073741823 keeps the product of count × 4 within 32 bits.
+    /// returns false. The limit of 536870911 keeps the product of count × 8 within 32 bits.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
     public static unsafe bool StringVector_Buy(std.string_vector* self, uint _Capacity)
@@ -427,7 +427,7 @@ internal partial class Module
         {
             return false;
         }
-        if (1073741823u < _Capacity)
+        if (536870911u < _Capacity)
         {
             StringVector_ThrowLengthError(self);
         }
@@ -1486,7 +1486,7 @@ internal partial class Module
         {
             return false;
         }
-        if (1073741823u < _Capacity)
+        if (536870911u < _Capacity)
         {
             PackageVector_ThrowLengthError(self);
         }
