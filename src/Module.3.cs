@@ -41,7 +41,7 @@ internal partial class Module
 
     public static unsafe sbyte* LogicError_What(std.logic_error* self)
     {
-        return String_CStr((std.basic_string*)((byte*)self + 12));
+        return String_CStr((std.basic_string*)((byte*)self + 24));
     }
 
     /// <summary>
@@ -51,9 +51,9 @@ internal partial class Module
     [SpecialName]
     public static unsafe std.basic_string* String_Construct(std.basic_string* self, std.basic_string* _Right)
     {
-        *(int*)((byte*)self + 24) = 15;
-        *(int*)((byte*)self + 20) = 0;
-        *((byte*)self + 4) = 0;
+        *(int*)((byte*)self + 28) = 15;
+        *(int*)((byte*)self + 24) = 0;
+        *((byte*)self + 8) = 0;
         String_Assign(self, _Right, 0u, uint.MaxValue);
         return self;
     }
@@ -61,9 +61,9 @@ internal partial class Module
     [SpecialName]
     public static unsafe std.basic_string* String_Construct(std.basic_string* self, sbyte* _Ptr)
     {
-        *(int*)((byte*)self + 24) = 15;
-        *(int*)((byte*)self + 20) = 0;
-        *((byte*)self + 4) = 0;
+        *(int*)((byte*)self + 28) = 15;
+        *(int*)((byte*)self + 24) = 0;
+        *((byte*)self + 8) = 0;
         uint length = strlen(_Ptr);
         String_Assign(self, _Ptr, length);
         return self;
@@ -71,39 +71,39 @@ internal partial class Module
 
     public static unsafe void String_Tidy(std.basic_string* self)
     {
-        // Strings of up to 15 characters are stored inline at offset 4. A capacity of 16 or more
-        // means offset 4 holds a pointer to heap memory, which is the only case that is freed
+        // Strings of up to 15 characters are stored inline at offset 8. A capacity of 16 or more
+        // means offset 8 holds a pointer to heap memory, which is the only case that is freed
         // here.
-        if (16u <= (uint)*(int*)((byte*)self + 24))
+        if (16u <= (uint)*(int*)((byte*)self + 28))
         {
-            delete(*(void**)((byte*)self + 4));
+            delete(*(void**)((byte*)self + 8));
         }
-        *(int*)((byte*)self + 24) = 15;
-        *(int*)((byte*)self + 20) = 0;
-        *((byte*)self + 4) = 0;
+        *(int*)((byte*)self + 28) = 15;
+        *(int*)((byte*)self + 24) = 0;
+        *((byte*)self + 8) = 0;
     }
 
     public static unsafe sbyte* String_CStr(std.basic_string* self)
     {
-        if (16u <= (uint)*(int*)((byte*)self + 24))
+        if (16u <= (uint)*(int*)((byte*)self + 28))
         {
-            return *(sbyte**)((byte*)self + 4);
+            return *(sbyte**)((byte*)self + 8);
         }
-        return (sbyte*)((byte*)self + 4);
+        return (sbyte*)((byte*)self + 8);
     }
 
     public static unsafe sbyte* String_Data(std.basic_string* self)
     {
-        if (16u <= (uint)*(int*)((byte*)self + 24))
+        if (16u <= (uint)*(int*)((byte*)self + 28))
         {
-            return *(sbyte**)((byte*)self + 4);
+            return *(sbyte**)((byte*)self + 8);
         }
-        return (sbyte*)((byte*)self + 4);
+        return (sbyte*)((byte*)self + 8);
     }
 
     public static unsafe uint String_Size(std.basic_string* self)
     {
-        return (uint)*(int*)((byte*)self + 20);
+        return (uint)*(int*)((byte*)self + 24);
     }
 
     public static unsafe uint String_MaxSize(std.basic_string* self)
@@ -123,7 +123,7 @@ internal partial class Module
         sbyte* data = String_CStr(self);
         // Detects whether _Ptr points into this string's own buffer, so self-assignment can be
         // handled before the buffer is reallocated.
-        return _Ptr >= data && _Ptr < data + *(int*)((byte*)self + 20);
+        return _Ptr >= data && _Ptr < data + *(int*)((byte*)self + 24);
     }
 
     [SpecialName]

@@ -67,7 +67,7 @@ internal partial class Module
 
     /// <summary>
     /// Copies _Count characters to a new buffer first, so _Ptr may point into this string. Up to
-    /// 15 characters stay inline at offset 4; longer strings keep their heap buffer there.
+    /// 15 characters stay inline at offset 8; longer strings keep their heap buffer there.
     /// </summary>
     public static unsafe std.basic_string* String_Assign(std.basic_string* self, sbyte* _Ptr, uint _Count)
     {
@@ -77,15 +77,15 @@ internal partial class Module
         String_Tidy(self);
         if (_Count >= 16u)
         {
-            *(sbyte**)((byte*)self + 4) = buffer;
-            *(int*)((byte*)self + 24) = (int)_Count;
+            *(sbyte**)((byte*)self + 8) = buffer;
+            *(int*)((byte*)self + 28) = (int)_Count;
         }
         else
         {
-            memmove((byte*)self + 4, buffer, _Count + 1u);
+            memmove((byte*)self + 8, buffer, _Count + 1u);
             delete(buffer);
         }
-        *(int*)((byte*)self + 20) = (int)_Count;
+        *(int*)((byte*)self + 24) = (int)_Count;
         return self;
     }
 

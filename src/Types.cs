@@ -131,12 +131,12 @@ namespace std
     [StructLayout(LayoutKind.Sequential, Size = 1)] public struct package_allocator { }
     [StructLayout(LayoutKind.Sequential, Size = 1)] public struct profile_info_allocator { }
     [StructLayout(LayoutKind.Sequential, Size = 1)] public struct texture_info_allocator { }
-    /// <summary>28 bytes: characters (or their pointer) at 4, size at 20, capacity at 24.</summary>
-    [StructLayout(LayoutKind.Sequential, Size = 28)] public struct _String_base { }
-    [StructLayout(LayoutKind.Sequential, Size = 28)] public struct string_val { }
-    [StructLayout(LayoutKind.Sequential, Size = 28)] public struct basic_string { }
-    /// <summary>40 bytes: the exception part, then its message string at 12.</summary>
-    [StructLayout(LayoutKind.Sequential, Size = 40)] public struct logic_error { }
+    /// <summary>32 bytes: characters (or their pointer) at 8, size at 24, capacity at 28.</summary>
+    [StructLayout(LayoutKind.Sequential, Size = 32)] public struct _String_base { }
+    [StructLayout(LayoutKind.Sequential, Size = 32)] public struct string_val { }
+    [StructLayout(LayoutKind.Sequential, Size = 32)] public struct basic_string { }
+    /// <summary>56 bytes: the exception part (24 bytes), then its message string at 24.</summary>
+    [StructLayout(LayoutKind.Sequential, Size = 56)] public struct logic_error { }
     /// <summary>A list is 24 bytes: sentinel node pointer at 8, size at 16.</summary>
     [StructLayout(LayoutKind.Sequential, Size = 24)] public struct entity_list_ptr { }
     [StructLayout(LayoutKind.Sequential, Size = 24)] public struct entity_list_val { }

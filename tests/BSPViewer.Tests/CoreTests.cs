@@ -115,7 +115,7 @@ namespace BSPViewer.Tests
             Module.String_Construct(&text, (sbyte*)Marshal.StringToHGlobalAnsi("a string longer than fifteen"));
             Assert.Equal("a string longer than fifteen", new string(Module.String_CStr(&text)));
             Module.String_Assign(&text, (sbyte*)Marshal.StringToHGlobalAnsi("short"));
-            Assert.True(Module.String_CStr(&text) == (sbyte*)((byte*)&text + 4));
+            Assert.True(Module.String_CStr(&text) == (sbyte*)((byte*)&text + 8));
             Assert.Equal(5u, Module.String_Size(&text));
             Module.String_Tidy(&text);
         }
