@@ -217,7 +217,8 @@ namespace std
 [StructLayout(LayoutKind.Sequential, Size = 8)] public struct _Lib3dsLight { }
 // The C runtime's types.
 [StructLayout(LayoutKind.Sequential, Size = 8)] public struct _iobuf { }
-[StructLayout(LayoutKind.Sequential, Size = 8)] public struct exception { }
+/// <summary>24 bytes: virtual table at 0, message pointer at 8, owns-message flag at 16.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 24)] public struct exception { }
 [StructLayout(LayoutKind.Sequential, Size = 8)] public struct _s__ThrowInfo { }
 // The Win32 types: handles are opaque, the others have their Windows sizes.
 [StructLayout(LayoutKind.Sequential, Size = 8)] public struct HINSTANCE__ { }
