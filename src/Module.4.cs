@@ -19,7 +19,6 @@ internal partial class Module
     private const uint GL_MODELVIEW_MATRIX = 0x0BA6;
     private const uint GL_PROJECTION_MATRIX = 0x0BA7;
     private const uint GL_SELECT = 0x1C02;
-    private const uint GL_RGB = 0x1907;
     private const uint GL_RGBA = 0x1908;
     private const uint GL_TEXTURE_MAG_FILTER = 0x2800;
     private const uint GL_TEXTURE_MIN_FILTER = 0x2801;
@@ -34,21 +33,16 @@ internal partial class Module
     private const uint GL_MODULATE = 0x2100;
     private const uint GL_TEXTURE0 = 0x84C0;
     private const uint GL_TEXTURE1 = 0x84C1;
-    private const uint GL_ALWAYS = 0x0207;
     private const uint IL_RGBA = 0x1908;
     private const uint IL_UNSIGNED_BYTE = 0x1401;
-    private const uint IL_TYPE_UNKNOWN = 0x0000;
     private const uint IL_TGA = 0x042D;
 
     [DllImport("opengl32.dll")] public static extern void glTexEnvi(uint p0, uint p1, int p2);
     [DllImport("opengl32.dll")] public static extern void glAlphaFunc(uint p0, float p1);
     [DllImport("opengl32.dll")] public static extern void glClearColor(float p0, float p1, float p2, float p3);
-    [DllImport("opengl32.dll")] public static extern void glLineWidth(float p0);
     [DllImport("opengl32.dll", EntryPoint = "glActiveTextureARB")] public static extern void glActiveTexture(uint p0);
     [DllImport("opengl32.dll", EntryPoint = "glMultiTexCoord2fARB")] public static extern void glMultiTexCoord2f(uint p0, float p1, float p2);
     [DllImport("msvcrt.dll")] public static extern unsafe sbyte* strcpy(sbyte* p0, sbyte* p1);
-    [DllImport("msvcrt.dll")] public static extern unsafe double atof(sbyte* p0);
-    [DllImport("msvcrt.dll")] public static extern unsafe int atoi(sbyte* p0);
     [DllImport("msvcrt.dll")] public static extern unsafe int ftell(_iobuf* p0);
     [DllImport("msvcrt.dll")] public static extern unsafe void* memset(void* p0, int p1, uint p2);
 
@@ -141,6 +135,16 @@ internal partial class Module
         *LogObjectList_NextNode(node) = node;
         *LogObjectList_PrevNode(node) = node;
         return node;
+    }
+
+    public static unsafe void LogObjectList_PushBack(std.log_object_list* self, CLogObject* Value)
+    {
+        std.log_object_list_nod._Node* head = *(std.log_object_list_nod._Node**)((byte*)self + 8);
+        std.log_object_list_nod._Node* node = AllocateLogObjectNodes(1u, null);
+        LogObjectListNode_Construct(node, head, *LogObjectList_PrevNode(head), &Value);
+        *LogObjectList_NextNode(*LogObjectList_PrevNode(head)) = node;
+        *LogObjectList_PrevNode(head) = node;
+        *(int*)((byte*)self + 16) += 1;
     }
 
     /// <summary>Frees every node but the sentinel, together with the log objects they hold.</summary>
@@ -320,11 +324,8 @@ internal partial class Module
         WaitForSingleObject(*(void**)self, uint.MaxValue);
         std.log_object_list* list = (std.log_object_list*)((byte*)self + 8);
         std.log_object_list_nod._Node* head = *(std.log_object_list_nod._Node**)((byte*)list + 8);
-        std.log_object_list_nod._Node* node = AllocateLogObjectNodes(1u, null);
-        LogObjectListNode_Construct(node, head, *LogObjectList_PrevNode(head), &logObject);
-        *LogObjectList_NextNode(*LogObjectList_PrevNode(head)) = node;
-        *LogObjectList_PrevNode(head) = node;
-        if (++*(int*)((byte*)list + 16) > 12)
+        LogObjectList_PushBack(list, logObject);
+        if (*(int*)((byte*)list + 16) > 12)
         {
             std.log_object_list_nod._Node* first = *LogObjectList_NextNode(head);
             *LogObjectList_NextNode(head) = *LogObjectList_NextNode(first);

@@ -142,6 +142,8 @@ internal partial class Module
         byte* vertices = data + *(int*)(data + 28);
         byte* edges = data + *(int*)(data + 100);
         int* surfedges = (int*)(data + *(int*)(data + 108));
+        CBSP_LoadEntities(self, data + *(int*)(data + 4), *(int*)(data + 8));
+        CBSP_Log(self, "Loaded " + *(int*)(bsp + 232) + " entities.", false);
         CBSP_LoadTextures(self, data, name);
         CBSP_Log(self, "Loaded " + *(int*)(bsp + 24) + " textures (" + CStringList_GetCount(CBSP_GetWADList(self)) + " WADs listed).", false);
         // Each face's polygon from its surfedges, with texture and lightmap coordinates.
@@ -235,8 +237,6 @@ internal partial class Module
         *(byte**)(bsp + 168) = (byte*)malloc((uint)leafCount + 1u);
         *(byte**)(bsp + 192) = (byte*)malloc((uint)faceCount + 1u);
         CBSP_Log(self, "Loaded " + leafCount + " leaves and " + *(int*)(bsp + 276) + " bytes of VIS data.", false);
-        CBSP_LoadEntities(self, data + *(int*)(data + 4), *(int*)(data + 8));
-        CBSP_Log(self, "Loaded " + *(int*)(bsp + 232) + " entities.", false);
         free(data);
         bsp[1] = 1;
         CBSP_Log(self, "Loaded " + name + ": " + faceCount + " faces, " + leafCount + " leaves, " + *(int*)(bsp + 272) + " models.", false);
@@ -257,10 +257,10 @@ internal partial class Module
         memset(records, 0, (uint)(count * 32 + 32));
         *(byte**)(bsp + 160) = records;
         // The WAD list comes first, from worldspawn's "wad" key split on ';'.
-        byte* entities = lpData + *(int*)(lpData + 4);
-        sbyte* wadKey = (sbyte*)CBSP_FindWADKey(entities, *(int*)(lpData + 8));
-        if (wadKey != null)
+        CBSP.CBSPEntity* worldspawn = CBSP_GetWorldspawn(self);
+        if (worldspawn != null && CBSP_GetKey(worldspawn, "wad", null) != null)
         {
+            sbyte* wadKey = (sbyte*)Marshal.StringToHGlobalAnsi(CBSP_GetKey(worldspawn, "wad", null));
             sbyte* separators = (sbyte*)Marshal.StringToHGlobalAnsi(";");
             for (sbyte* token = strtok(wadKey, separators); token != null; token = strtok(null, separators))
             {
@@ -269,7 +269,7 @@ internal partial class Module
                 CStringList_Add(CBSP_GetWADList(self), file == null ? token : file + 1);
             }
             Marshal.FreeHGlobal((IntPtr)separators);
-            DeleteArray(wadKey);
+            Marshal.FreeHGlobal((IntPtr)wadKey);
         }
         sbyte* folder = stackalloc sbyte[260];
         IntPtr mapFolder = Marshal.StringToHGlobalAnsi(System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(sName)));
@@ -311,25 +311,6 @@ internal partial class Module
                 }
             }
         }
-    }
-
-    /// <summary>Returns a copy of worldspawn's "wad" value (freed with DeleteArray), or null.</summary>
-    private static unsafe byte* CBSP_FindWADKey(byte* lpEntities, int iLength)
-    {
-        string text = Marshal.PtrToStringAnsi((IntPtr)lpEntities, Math.Max(0, iLength)).Split('\0')[0];
-        int end = text.IndexOf('}');
-        string worldspawn = end < 0 ? text : text.Substring(0, end);
-        int key = worldspawn.IndexOf("\"wad\"", StringComparison.OrdinalIgnoreCase);
-        if (key < 0)
-        {
-            return null;
-        }
-        int start = worldspawn.IndexOf('"', key + 5) + 1;
-        string value = worldspawn.Substring(start, worldspawn.IndexOf('"', start) - start);
-        IntPtr ansi = Marshal.StringToHGlobalAnsi(value);
-        byte* copy = (byte*)CopyString((sbyte*)ansi);
-        Marshal.FreeHGlobal(ansi);
-        return copy;
     }
 
     /// <summary>
@@ -594,6 +575,16 @@ internal partial class Module
             CBSPEntityPair_SetNext(Last, pair);
         }
         return pair;
+    }
+
+    /// <summary>The map's first entity, worldspawn; null when the map has none.</summary>
+    public static unsafe CBSP.CBSPEntity* CBSP_GetWorldspawn(CBSP* self)
+    {
+        std.entity_list.iterator first;
+        std.entity_list.iterator end;
+        CBSP_GetEntitiesBegin(self, &first);
+        CBSP_GetEntitiesEnd(self, &end);
+        return *(void**)&first == *(void**)&end ? null : *EntityListIterator_Dereference(&first);
     }
 
     public static unsafe std.entity_list.iterator* CBSP_GetEntitiesBegin(CBSP* self, std.entity_list.iterator* result)

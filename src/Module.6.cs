@@ -241,11 +241,8 @@ internal partial class Module
             CVector3 start;
             CVector2 angles;
             CFreeLookCamera_Construct(*(CFreeLookCamera**)(engine + 112), CBSP_GetStartPosition(bsp, &start), CVector2_Construct(&angles, 0f, 0f));
-            std.entity_list.iterator first;
-            CBSP_GetEntitiesBegin(bsp, &first);
-            std.entity_list.iterator end;
-            CBSP_GetEntitiesEnd(bsp, &end);
-            string sky = *(void**)&first == *(void**)&end ? "" : CBSP_GetKey(*EntityListIterator_Dereference(&first), "skyname", "");
+            CBSP.CBSPEntity* worldspawn = CBSP_GetWorldspawn(bsp);
+            string sky = worldspawn == null ? "" : CBSP_GetKey(worldspawn, "skyname", "");
             if (sky.Length > 0)
             {
                 IntPtr name = Marshal.StringToHGlobalAnsi(sky);
