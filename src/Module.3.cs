@@ -2251,14 +2251,17 @@ internal partial class Module
         HDC__* deviceContext = wglGetCurrentDC();
         if (deviceContext == null)
         {
+            DeleteObject(font);
             CText_Destroy(self);
             return false;
         }
         HFONT__* previousFont = (HFONT__*)SelectObject(deviceContext, font);
-        // Glyphs for codes 32 through 127 fill the 96 lists. On failure this path returns with the
-        // font still selected, because Destroy only frees the lists.
+        // Glyphs for codes 32 through 127 fill the 96 lists. On failure the previous font is
+        // selected again and the new one deleted before the lists are freed.
         if (wglUseFontBitmapsA(deviceContext, 32u, 96u, (uint)*(int*)((byte*)self + 4)) == 0)
         {
+            SelectObject(deviceContext, previousFont);
+            DeleteObject(font);
             CText_Destroy(self);
             return false;
         }
