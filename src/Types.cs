@@ -89,7 +89,7 @@ namespace BSPViewer.Engine
         /// <summary>72 bytes: GL name at 0, width at 4, height at 6, name at 8 (64 chars).</summary>
         [StructLayout(LayoutKind.Sequential, Size = 72)] public struct TextureInfo { }
     }
-    /// <summary>312 bytes; the offsets are given in Module.5.cs, beside CBSP_Construct.</summary>
+    /// <summary>312 bytes; the offsets are given in Module.BSP.cs, beside CBSP_Construct.</summary>
     [StructLayout(LayoutKind.Sequential, Size = 312)]
     public struct CBSP
     {
