@@ -6,7 +6,7 @@ using Xunit;
 
 namespace BSPViewer.Tests
 {
-    /// <summary>Job 5: picking, editing through CBSP_ApplyEntity, the point file.</summary>
+    /// <summary>Picking, editing through CBSP_ApplyEntity, the point file.</summary>
     public unsafe class EntityTests
     {
         [Fact]

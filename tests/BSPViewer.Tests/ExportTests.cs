@@ -6,7 +6,7 @@ using Xunit;
 
 namespace BSPViewer.Tests
 {
-    /// <summary>Job 7: the export to .3ds, read back with lib3ds's own loader.</summary>
+    /// <summary>The export to .3ds, read back with lib3ds's own loader.</summary>
     public unsafe class ExportTests
     {
         [DllImport("lib3ds-1.so.3")]

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace BSPViewer.Tests
 {
-    /// <summary>Jobs 1 to 3 and 8: start, open a map, render and move, close.</summary>
+    /// <summary>Start, open a map, render and move, close.</summary>
     public unsafe class MapTests
     {
         [Fact]

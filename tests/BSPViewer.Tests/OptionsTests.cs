@@ -10,7 +10,7 @@ using Xunit;
 
 namespace BSPViewer.Tests
 {
-    /// <summary>Job 6: the options dialog on the engine's settings, and packages.</summary>
+    /// <summary>The options dialog on the engine's settings, and packages.</summary>
     public unsafe class OptionsTests
     {
         private static T Control<T>(COptions options, string name)

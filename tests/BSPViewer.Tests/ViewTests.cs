@@ -7,7 +7,7 @@ using Xunit;
 
 namespace BSPViewer.Tests
 {
-    /// <summary>Job 4: the view switches, culling, transparency, special textures, the sky.</summary>
+    /// <summary>The view switches, culling, transparency, special textures, the sky.</summary>
     public unsafe class ViewTests
     {
         private static int[] Counts(Engine engine)
