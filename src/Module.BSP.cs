@@ -3,7 +3,6 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 using BSPViewer.Engine;
-using BSPViewer.Engine.Cameras;
 using BSPViewer.Types;
 using BSPViewer.Utils;
 

@@ -430,10 +430,8 @@ namespace BSPViewer
             // into the caller's buffer, then frees the copy. cString must hold at least iLength
             // bytes.
             IntPtr hglobal = Marshal.StringToHGlobalAnsi(sString);
-            sbyte* chPtr = (sbyte*)hglobal.ToPointer();
-            Module.strncpy(cString, chPtr, (uint)iLength);
-            IntPtr ptr2 = new IntPtr((void*)chPtr);
-            Marshal.FreeHGlobal(ptr2);
+            Module.strncpy(cString, (sbyte*)hglobal.ToPointer(), (uint)iLength);
+            Marshal.FreeHGlobal(hglobal);
         }
 
         private void txtEntity_TextChanged(object sender, EventArgs e)
