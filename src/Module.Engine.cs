@@ -13,7 +13,7 @@ internal partial class Module
     private const uint IL_IMAGE_WIDTH = 0x0DE4;
     private const uint IL_IMAGE_HEIGHT = 0x0DE5;
 
-    [DllImport("opengl32.dll")] public static extern void glFrontFace(uint p0);
+    [DllImport("opengl32.dll")] public static extern void glFrontFace(uint mode);
 
     [SpecialName]
     public static unsafe CEngine* CEngine_Construct(CEngine* self, CConfig* Config)

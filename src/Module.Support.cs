@@ -37,14 +37,14 @@ internal partial class Module
     private const uint IL_UNSIGNED_BYTE = 0x1401;
     private const uint IL_TGA = 0x042D;
 
-    [DllImport("opengl32.dll")] public static extern void glTexEnvi(uint p0, uint p1, int p2);
-    [DllImport("opengl32.dll")] public static extern void glAlphaFunc(uint p0, float p1);
-    [DllImport("opengl32.dll")] public static extern void glClearColor(float p0, float p1, float p2, float p3);
-    [DllImport("opengl32.dll", EntryPoint = "glActiveTextureARB")] public static extern void glActiveTexture(uint p0);
-    [DllImport("opengl32.dll", EntryPoint = "glMultiTexCoord2fARB")] public static extern void glMultiTexCoord2f(uint p0, float p1, float p2);
-    [DllImport("msvcrt.dll")] public static extern unsafe sbyte* strcpy(sbyte* p0, sbyte* p1);
-    [DllImport("msvcrt.dll")] public static extern unsafe int ftell(_iobuf* p0);
-    [DllImport("msvcrt.dll")] public static extern unsafe void* memset(void* p0, int p1, uint p2);
+    [DllImport("opengl32.dll")] public static extern void glTexEnvi(uint target, uint pname, int param);
+    [DllImport("opengl32.dll")] public static extern void glAlphaFunc(uint func, float reference);
+    [DllImport("opengl32.dll")] public static extern void glClearColor(float red, float green, float blue, float alpha);
+    [DllImport("opengl32.dll", EntryPoint = "glActiveTextureARB")] public static extern void glActiveTexture(uint texture);
+    [DllImport("opengl32.dll", EntryPoint = "glMultiTexCoord2fARB")] public static extern void glMultiTexCoord2f(uint target, float s, float t);
+    [DllImport("msvcrt.dll")] public static extern unsafe sbyte* strcpy(sbyte* destination, sbyte* source);
+    [DllImport("msvcrt.dll")] public static extern unsafe int ftell(_iobuf* stream);
+    [DllImport("msvcrt.dll")] public static extern unsafe void* memset(void* destination, int value, uint count);
 
     /// <summary>
     /// The CRT start: the arguments after the program's name become WinMain's ANSI command line,

@@ -47,108 +47,108 @@ internal partial class Module
     [DllImport("msvcrt.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe uint strlen(sbyte* p0);
+    public static extern unsafe uint strlen(sbyte* cString);
 
     [DllImport("msvcrt.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void* memmove(void* p0, void* p1, uint p2);
+    public static extern unsafe void* memmove(void* destination, void* source, uint count);
 
     [DllImport("msvcrt.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void* NewArray(uint p0);
+    public static extern unsafe void* NewArray(uint size);
 
     [DllImport("msvcrt.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void DeleteArray(void* p0);
+    public static extern unsafe void DeleteArray(void* pointer);
 
     [DllImport("msvcrt.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int stricmp(sbyte* p0, sbyte* p1);
+    public static extern unsafe int stricmp(sbyte* first, sbyte* second);
 
     [DllImport("msvcrt.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void delete(void* p0);
+    public static extern unsafe void delete(void* pointer);
 
     [DllImport("msvcrt.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe sbyte* strncpy(sbyte* p0, sbyte* p1, uint p2);
+    public static extern unsafe sbyte* strncpy(sbyte* destination, sbyte* source, uint count);
 
     [DllImport("HLLib.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe CDirectoryItem* CDirectoryFolder_GetItem(CDirectoryFolder* p0, uint p1);
+    public static extern unsafe CDirectoryItem* CDirectoryFolder_GetItem(CDirectoryFolder* self, uint index);
 
     [DllImport("HLLib.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe uint CDirectoryFolder_GetItemCount(CDirectoryFolder* p0);
+    public static extern unsafe uint CDirectoryFolder_GetItemCount(CDirectoryFolder* self);
 
     [DllImport("HLLib.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe sbyte* CDirectoryItem_GetName(CDirectoryItem* p0);
+    public static extern unsafe sbyte* CDirectoryItem_GetName(CDirectoryItem* self);
 
     [DllImport("HLLib.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void CPackageUtility_Destruct(CPackageUtility* p0);
+    public static extern unsafe void CPackageUtility_Destruct(CPackageUtility* self);
 
     [DllImport("HLLib.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe sbyte* CError_GetMessage(CError* p0);
+    public static extern unsafe sbyte* CError_GetMessage(CError* self);
 
     [DllImport("HLLib.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SpecialName]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe CPackageUtility* CPackageUtility_Construct(CPackageUtility* p0, CPackage* p1);
+    public static extern unsafe CPackageUtility* CPackageUtility_Construct(CPackageUtility* self, CPackage* package);
 
     [DllImport("HLLib.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe CDirectoryFolder* CPackage_GetRoot(CPackage* p0);
+    public static extern unsafe CDirectoryFolder* CPackage_GetRoot(CPackage* self);
 
     [DllImport("msvcrt.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void* @new(uint p0);
+    public static extern unsafe void* @new(uint size);
 
     [DllImport("HLLib.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe sbyte* CPackage_GetPackageName(CPackage* p0);
+    public static extern unsafe sbyte* CPackage_GetPackageName(CPackage* self);
 
     [DllImport("msvcrt.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe sbyte* strrchr(sbyte* p0, int p1);
+    public static extern unsafe sbyte* strrchr(sbyte* cString, int character);
 
     [DllImport("msvcp60.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void String_ThrowLengthError(std._String_base* p0);
+    public static extern unsafe void String_ThrowLengthError(std._String_base* self);
 
     [DllImport("msvcrt.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void __CxxUnregisterExceptionObject(void* p0, int p1);
+    public static extern unsafe void __CxxUnregisterExceptionObject(void* storage, int rethrow);
 
     [DllImport("msvcrt.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void _CxxThrowException(void* p0, _s__ThrowInfo* p1);
+    public static extern unsafe void _CxxThrowException(void* exceptionObject, _s__ThrowInfo* throwInfo);
 
     [DllImport("msvcrt.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int __CxxRegisterExceptionObject(void* p0, void* p1);
+    public static extern unsafe int __CxxRegisterExceptionObject(void* exceptionPointers, void* storage);
 
     [DllImport("msvcrt.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
@@ -158,39 +158,39 @@ internal partial class Module
     [DllImport("msvcrt.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int __CxxDetectRethrow(void* p0);
+    public static extern unsafe int __CxxDetectRethrow(void* exceptionPointers);
 
     [DllImport("msvcrt.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int __CxxExceptionFilter(void* p0, void* p1, int p2, void* p3);
+    public static extern unsafe int __CxxExceptionFilter(void* exceptionPointers, void* type, int adjectives, void* handler);
 
     [DllImport("msvcp60.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void String_ThrowRangeError(std._String_base* p0);
+    public static extern unsafe void String_ThrowRangeError(std._String_base* self);
 
     [DllImport("msvcrt.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void Exception_Destruct(exception* p0);
+    public static extern unsafe void Exception_Destruct(exception* self);
 
     [DllImport("msvcrt.dll", EntryPoint = "Exception_ConstructCopy")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SpecialName]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe exception* Exception_Construct(exception* p0, exception* p1);
+    public static extern unsafe exception* Exception_Construct(exception* self, exception* other);
 
     [DllImport("msvcrt.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SpecialName]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe exception* Exception_Construct(exception* p0);
+    public static extern unsafe exception* Exception_Construct(exception* self);
 
     [DllImport("DevIL.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern int ilGetInteger(uint p0);
+    public static extern int ilGetInteger(uint mode);
 
     [DllImport("HLLib.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
@@ -200,17 +200,17 @@ internal partial class Module
     [DllImport("msvcrt.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern double ceil(double p0);
+    public static extern double ceil(double value);
 
     [DllImport("msvcrt.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern double floor(double p0);
+    public static extern double floor(double value);
 
     [DllImport("msvcrt.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe double modf(double p0, double* p1);
+    public static extern unsafe double modf(double value, double* integerPart);
 
     [DllImport("msvcrt.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
@@ -220,42 +220,42 @@ internal partial class Module
     [DllImport("msvcrt.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe uint fread(void* p0, uint p1, uint p2, _iobuf* p3);
+    public static extern unsafe uint fread(void* buffer, uint size, uint count, _iobuf* stream);
 
     [DllImport("msvcrt.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int fseek(_iobuf* p0, int p1, int p2);
+    public static extern unsafe int fseek(_iobuf* stream, int offset, int origin);
 
     [DllImport("msvcrt.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void* malloc(uint p0);
+    public static extern unsafe void* malloc(uint size);
 
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void glDrawArrays(uint p0, int p1, int p2);
+    public static extern void glDrawArrays(uint mode, int first, int count);
 
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void glColor3ub(byte p0, byte p1, byte p2);
+    public static extern void glColor3ub(byte red, byte green, byte blue);
 
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void glDisable(uint p0);
+    public static extern void glDisable(uint cap);
 
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void glDepthFunc(uint p0);
+    public static extern void glDepthFunc(uint func);
 
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void glEnable(uint p0);
+    public static extern void glEnable(uint cap);
 
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
@@ -265,17 +265,17 @@ internal partial class Module
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void glVertex3f(float p0, float p1, float p2);
+    public static extern void glVertex3f(float x, float y, float z);
 
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void glBegin(uint p0);
+    public static extern void glBegin(uint mode);
 
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void glDisableClientState(uint p0);
+    public static extern void glDisableClientState(uint array);
 
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
@@ -285,163 +285,163 @@ internal partial class Module
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void glPushName(uint p0);
+    public static extern void glPushName(uint name);
 
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void glVertexPointer(int p0, uint p1, int p2, void* p3);
+    public static extern unsafe void glVertexPointer(int size, uint type, int stride, void* pointer);
 
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void glEnableClientState(uint p0);
+    public static extern void glEnableClientState(uint array);
 
     [DllImport("msvcrt.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int fclose(_iobuf* p0);
+    public static extern unsafe int fclose(_iobuf* stream);
 
     [DllImport("msvcrt.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe uint fwrite(void* p0, uint p1, uint p2, _iobuf* p3);
+    public static extern unsafe uint fwrite(void* buffer, uint size, uint count, _iobuf* stream);
 
     [DllImport("msvcrt.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe _iobuf* fopen(sbyte* p0, sbyte* p1);
+    public static extern unsafe _iobuf* fopen(sbyte* fileName, sbyte* mode);
 
     [DllImport("msvcrt.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void free(void* p0);
+    public static extern unsafe void free(void* pointer);
 
     [DllImport("HLLib.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void CWADFile_Destruct(CWADFile* p0);
+    public static extern unsafe void CWADFile_Destruct(CWADFile* self);
 
     [DllImport("HLLib.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void CMappedPackage_Close(CMappedPackage* p0);
+    public static extern unsafe void CMappedPackage_Close(CMappedPackage* self);
 
     [DllImport("HLLib.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int CWADFile_GetImageData(CWADFile* p0, CDirectoryFile* p1, uint p2, uint* p3, uint* p4, byte* p5, byte* p6);
+    public static extern unsafe int CWADFile_GetImageData(CWADFile* self, CDirectoryFile* file, uint mipmap, uint* width, uint* height, byte* palette, byte* pixels);
 
     [DllImport("HLLib.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int CWADFile_GetImageSize(CWADFile* p0, CDirectoryFile* p1, uint p2, uint* p3, uint* p4);
+    public static extern unsafe int CWADFile_GetImageSize(CWADFile* self, CDirectoryFile* file, uint mipmap, uint* width, uint* height);
 
     [DllImport("HLLib.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int CMappedPackage_IsOpened(CMappedPackage* p0);
+    public static extern unsafe int CMappedPackage_IsOpened(CMappedPackage* self);
 
     [DllImport("HLLib.dll", EntryPoint = "CMappedPackage_OpenMemory")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int CMappedPackage_Open(CMappedPackage* p0, void* p1, uint p2, sbyte* p3);
+    public static extern unsafe int CMappedPackage_Open(CMappedPackage* self, void* data, uint size, sbyte* name);
 
     [DllImport("HLLib.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int CMappedPackage_Open(CMappedPackage* p0, sbyte* p1);
+    public static extern unsafe int CMappedPackage_Open(CMappedPackage* self, sbyte* fileName);
 
     [DllImport("msvcrt.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe sbyte* strcat(sbyte* p0, sbyte* p1);
+    public static extern unsafe sbyte* strcat(sbyte* destination, sbyte* source);
 
     [DllImport("HLLib.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SpecialName]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe CWADFile* CWADFile_Construct(CWADFile* p0);
+    public static extern unsafe CWADFile* CWADFile_Construct(CWADFile* self);
 
     [DllImport("msvcrt.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe sbyte* strtok(sbyte* p0, sbyte* p1);
+    public static extern unsafe sbyte* strtok(sbyte* cString, sbyte* delimiters);
 
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void glColor4ubv(byte* p0);
+    public static extern unsafe void glColor4ubv(byte* color);
 
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void glBlendFunc(uint p0, uint p1);
+    public static extern void glBlendFunc(uint sourceFactor, uint destinationFactor);
 
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void glBindTexture(uint p0, uint p1);
+    public static extern void glBindTexture(uint target, uint texture);
 
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void glColor4ub(byte p0, byte p1, byte p2, byte p3);
+    public static extern void glColor4ub(byte red, byte green, byte blue, byte alpha);
 
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void glTexCoordPointer(int p0, uint p1, int p2, void* p3);
+    public static extern unsafe void glTexCoordPointer(int size, uint type, int stride, void* pointer);
 
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void glDepthMask(byte p0);
+    public static extern void glDepthMask(byte flag);
 
     [DllImport("lib3ds.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void lib3ds_file_free(_Lib3dsFile* p0);
+    public static extern unsafe void lib3ds_file_free(_Lib3dsFile* file);
 
     [DllImport("lib3ds.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int lib3ds_file_save(_Lib3dsFile* p0, sbyte* p1);
+    public static extern unsafe int lib3ds_file_save(_Lib3dsFile* file, sbyte* fileName);
 
     [DllImport("lib3ds.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void lib3ds_file_insert_mesh(_Lib3dsFile* p0, _Lib3dsMesh* p1);
+    public static extern unsafe void lib3ds_file_insert_mesh(_Lib3dsFile* file, _Lib3dsMesh* mesh);
 
     [DllImport("lib3ds.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int lib3ds_mesh_new_face_list(_Lib3dsMesh* p0, uint p1);
+    public static extern unsafe int lib3ds_mesh_new_face_list(_Lib3dsMesh* mesh, uint faces);
 
     [DllImport("lib3ds.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int lib3ds_mesh_new_texel_list(_Lib3dsMesh* p0, uint p1);
+    public static extern unsafe int lib3ds_mesh_new_texel_list(_Lib3dsMesh* mesh, uint texels);
 
     [DllImport("lib3ds.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void lib3ds_mesh_free(_Lib3dsMesh* p0);
+    public static extern unsafe void lib3ds_mesh_free(_Lib3dsMesh* mesh);
 
     [DllImport("lib3ds.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int lib3ds_mesh_new_point_list(_Lib3dsMesh* p0, uint p1);
+    public static extern unsafe int lib3ds_mesh_new_point_list(_Lib3dsMesh* mesh, uint points);
 
     [DllImport("lib3ds.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe _Lib3dsMesh* lib3ds_mesh_new(sbyte* p0);
+    public static extern unsafe _Lib3dsMesh* lib3ds_mesh_new(sbyte* name);
 
     [DllImport("lib3ds.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void lib3ds_file_insert_material(_Lib3dsFile* p0, _Lib3dsMaterial* p1);
+    public static extern unsafe void lib3ds_file_insert_material(_Lib3dsFile* file, _Lib3dsMaterial* material);
 
     [DllImport("lib3ds.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
@@ -451,12 +451,12 @@ internal partial class Module
     [DllImport("lib3ds.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void lib3ds_file_insert_light(_Lib3dsFile* p0, _Lib3dsLight* p1);
+    public static extern unsafe void lib3ds_file_insert_light(_Lib3dsFile* file, _Lib3dsLight* light);
 
     [DllImport("lib3ds.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe _Lib3dsLight* lib3ds_light_new(sbyte* p0);
+    public static extern unsafe _Lib3dsLight* lib3ds_light_new(sbyte* name);
 
     [DllImport("lib3ds.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
@@ -471,27 +471,27 @@ internal partial class Module
     [DllImport("msvcrt.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void srand(uint p0);
+    public static extern void srand(uint seed);
 
     [DllImport("kernel32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int QueryPerformanceCounter(_LARGE_INTEGER* p0);
+    public static extern unsafe int QueryPerformanceCounter(_LARGE_INTEGER* count);
 
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int wglDeleteContext(HGLRC__* p0);
+    public static extern unsafe int wglDeleteContext(HGLRC__* context);
 
     [DllImport("user32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int ReleaseDC(HWND__* p0, HDC__* p1);
+    public static extern unsafe int ReleaseDC(HWND__* window, HDC__* deviceContext);
 
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int wglMakeCurrent(HDC__* p0, HGLRC__* p1);
+    public static extern unsafe int wglMakeCurrent(HDC__* deviceContext, HGLRC__* context);
 
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
@@ -501,12 +501,12 @@ internal partial class Module
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void glClear(uint p0);
+    public static extern void glClear(uint mask);
 
     [DllImport("gdi32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int SwapBuffers(HDC__* p0);
+    public static extern unsafe int SwapBuffers(HDC__* deviceContext);
 
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
@@ -516,17 +516,17 @@ internal partial class Module
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void glMatrixMode(uint p0);
+    public static extern void glMatrixMode(uint mode);
 
     [DllImport("glu32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void gluPerspective(double p0, double p1, double p2, double p3);
+    public static extern void gluPerspective(double fieldOfView, double aspect, double zNear, double zFar);
 
     [DllImport("glu32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void gluOrtho2D(double p0, double p1, double p2, double p3);
+    public static extern void gluOrtho2D(double left, double right, double bottom, double top);
 
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
@@ -541,52 +541,52 @@ internal partial class Module
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe byte* glGetString(uint p0);
+    public static extern unsafe byte* glGetString(uint name);
 
     [DllImport("msvcrt.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int strncmp(sbyte* p0, sbyte* p1, uint p2);
+    public static extern unsafe int strncmp(sbyte* first, sbyte* second, uint count);
 
     [DllImport("msvcrt.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe uint strcspn(sbyte* p0, sbyte* p1);
+    public static extern unsafe uint strcspn(sbyte* cString, sbyte* characters);
 
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void glViewport(int p0, int p1, int p2, int p3);
+    public static extern void glViewport(int x, int y, int width, int height);
 
     [DllImport("user32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int GetClientRect(HWND__* p0, tagRECT* p1);
+    public static extern unsafe int GetClientRect(HWND__* window, tagRECT* rect);
 
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe HGLRC__* wglCreateContext(HDC__* p0);
+    public static extern unsafe HGLRC__* wglCreateContext(HDC__* deviceContext);
 
     [DllImport("gdi32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int SetPixelFormat(HDC__* p0, int p1, tagPIXELFORMATDESCRIPTOR* p2);
+    public static extern unsafe int SetPixelFormat(HDC__* deviceContext, int format, tagPIXELFORMATDESCRIPTOR* descriptor);
 
     [DllImport("gdi32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int ChoosePixelFormat(HDC__* p0, tagPIXELFORMATDESCRIPTOR* p1);
+    public static extern unsafe int ChoosePixelFormat(HDC__* deviceContext, tagPIXELFORMATDESCRIPTOR* descriptor);
 
     [DllImport("user32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe HDC__* GetDC(HWND__* p0);
+    public static extern unsafe HDC__* GetDC(HWND__* window);
 
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void glGetFloatv(uint p0, float* p1);
+    public static extern unsafe void glGetFloatv(uint pname, float* values);
 
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
@@ -596,52 +596,52 @@ internal partial class Module
     [DllImport("glu32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void gluPickMatrix(double p0, double p1, double p2, double p3, int* p4);
+    public static extern unsafe void gluPickMatrix(double x, double y, double width, double height, int* viewport);
 
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern int glRenderMode(uint p0);
+    public static extern int glRenderMode(uint mode);
 
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void glSelectBuffer(int p0, uint* p1);
+    public static extern unsafe void glSelectBuffer(int size, uint* buffer);
 
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void glGetIntegerv(uint p0, int* p1);
+    public static extern unsafe void glGetIntegerv(uint pname, int* values);
 
     [DllImport("kernel32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int QueryPerformanceFrequency(_LARGE_INTEGER* p0);
+    public static extern unsafe int QueryPerformanceFrequency(_LARGE_INTEGER* frequency);
 
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void glColorPointer(int p0, uint p1, int p2, void* p3);
+    public static extern unsafe void glColorPointer(int size, uint type, int stride, void* pointer);
 
     [DllImport("msvcrt.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int getc(_iobuf* p0);
+    public static extern unsafe int getc(_iobuf* stream);
 
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void glTexCoord2f(float p0, float p1);
+    public static extern void glTexCoord2f(float s, float t);
 
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void glTranslatef(float p0, float p1, float p2);
+    public static extern void glTranslatef(float x, float y, float z);
 
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void glTexParameteri(uint p0, uint p1, int p2);
+    public static extern void glTexParameteri(uint target, uint pname, int param);
 
     [DllImport("DevIL.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
@@ -651,32 +651,32 @@ internal partial class Module
     [DllImport("DevIL.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void ilDeleteImages(int p0, uint* p1);
+    public static extern unsafe void ilDeleteImages(int count, uint* images);
 
     [DllImport("DevIL.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe uint ilCopyPixels(uint p0, uint p1, uint p2, uint p3, uint p4, uint p5, uint p6, uint p7, void* p8);
+    public static extern unsafe uint ilCopyPixels(uint xOffset, uint yOffset, uint zOffset, uint width, uint height, uint depth, uint format, uint type, void* data);
 
     [DllImport("DevIL.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe byte ilLoadL(uint p0, void* p1, uint p2);
+    public static extern unsafe byte ilLoadL(uint type, void* lump, uint size);
 
     [DllImport("DevIL.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe byte ilLoad(uint p0, sbyte* p1);
+    public static extern unsafe byte ilLoad(uint type, sbyte* fileName);
 
     [DllImport("DevIL.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void ilBindImage(uint p0);
+    public static extern void ilBindImage(uint image);
 
     [DllImport("DevIL.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void ilGenImages(int p0, uint* p1);
+    public static extern unsafe void ilGenImages(int count, uint* images);
 
     [DllImport("DevIL.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
@@ -686,7 +686,7 @@ internal partial class Module
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void glDeleteLists(uint p0, int p1);
+    public static extern void glDeleteLists(uint list, int range);
 
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
@@ -696,37 +696,37 @@ internal partial class Module
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void glCallLists(int p0, uint p1, void* p2);
+    public static extern unsafe void glCallLists(int count, uint type, void* lists);
 
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void glListBase(uint p0);
+    public static extern void glListBase(uint listBase);
 
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void glPushAttrib(uint p0);
+    public static extern void glPushAttrib(uint mask);
 
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void glRasterPos2i(int p0, int p1);
+    public static extern void glRasterPos2i(int x, int y);
 
     [DllImport("gdi32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int DeleteObject(void* p0);
+    public static extern unsafe int DeleteObject(void* gdiObject);
 
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int wglUseFontBitmapsA(HDC__* p0, uint p1, uint p2, uint p3);
+    public static extern unsafe int wglUseFontBitmapsA(HDC__* deviceContext, uint first, uint count, uint listBase);
 
     [DllImport("gdi32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void* SelectObject(HDC__* p0, void* p1);
+    public static extern unsafe void* SelectObject(HDC__* deviceContext, void* gdiObject);
 
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
@@ -736,92 +736,92 @@ internal partial class Module
     [DllImport("gdi32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe HFONT__* CreateFontA(int p0, int p1, int p2, int p3, int p4, uint p5, uint p6, uint p7, uint p8, uint p9, uint p10, uint p11, uint p12, sbyte* p13);
+    public static extern unsafe HFONT__* CreateFontA(int height, int width, int escapement, int orientation, int weight, uint italic, uint underline, uint strikeOut, uint charSet, uint outputPrecision, uint clipPrecision, uint quality, uint pitchAndFamily, sbyte* faceName);
 
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern uint glGenLists(int p0);
+    public static extern uint glGenLists(int range);
 
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void glDeleteTextures(int p0, uint* p1);
+    public static extern unsafe void glDeleteTextures(int count, uint* textures);
 
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void glTexImage2D(uint p0, int p1, int p2, int p3, int p4, int p5, uint p6, uint p7, void* p8);
+    public static extern unsafe void glTexImage2D(uint target, int level, int internalFormat, int width, int height, int border, uint format, uint type, void* pixels);
 
     [DllImport("glu32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int gluBuild2DMipmaps(uint p0, int p1, int p2, int p3, uint p4, uint p5, void* p6);
+    public static extern unsafe int gluBuild2DMipmaps(uint target, int components, int width, int height, uint format, uint type, void* data);
 
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void glPixelStorei(uint p0, int p1);
+    public static extern void glPixelStorei(uint pname, int param);
 
     [DllImport("opengl32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void glGenTextures(int p0, uint* p1);
+    public static extern unsafe void glGenTextures(int count, uint* textures);
 
     [DllImport("glu32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void gluLookAt(double p0, double p1, double p2, double p3, double p4, double p5, double p6, double p7, double p8);
+    public static extern void gluLookAt(double eyeX, double eyeY, double eyeZ, double centerX, double centerY, double centerZ, double upX, double upY, double upZ);
 
     [DllImport("user32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int GetCursorPos(tagPOINT* p0);
+    public static extern unsafe int GetCursorPos(tagPOINT* point);
 
     [DllImport("user32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern short GetKeyState(int p0);
+    public static extern short GetKeyState(int virtualKey);
 
     [DllImport("kernel32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int ReleaseMutex(void* p0);
+    public static extern unsafe int ReleaseMutex(void* mutex);
 
     [DllImport("kernel32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe uint WaitForSingleObject(void* p0, uint p1);
+    public static extern unsafe uint WaitForSingleObject(void* handle, uint milliseconds);
 
     [DllImport("kernel32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int CloseHandle(void* p0);
+    public static extern unsafe int CloseHandle(void* handle);
 
     [DllImport("kernel32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void* CreateMutexA(_SECURITY_ATTRIBUTES* p0, int p1, sbyte* p2);
+    public static extern unsafe void* CreateMutexA(_SECURITY_ATTRIBUTES* attributes, int initialOwner, sbyte* name);
 
     [DllImport("kernel32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int FindClose(void* p0);
+    public static extern unsafe int FindClose(void* findHandle);
 
     [DllImport("kernel32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void* FindFirstFileA(sbyte* p0, _WIN32_FIND_DATAA* p1);
+    public static extern unsafe void* FindFirstFileA(sbyte* fileName, _WIN32_FIND_DATAA* findData);
 
     [DllImport("HLLib.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe CDirectoryItem* CPackageUtility_GetItem(CPackageUtility* p0, sbyte* p1);
+    public static extern unsafe CDirectoryItem* CPackageUtility_GetItem(CPackageUtility* self, sbyte* path);
 
     [DllImport("HLLib.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe CPackage* CPackage_Create(sbyte* p0);
+    public static extern unsafe CPackage* CPackage_Create(sbyte* fileName);
 
     [DllImport("msvcrt.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
